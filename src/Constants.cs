@@ -1,0 +1,6 @@
+namespace Privevex.Noah.ActionConverters
+{
+    partial class Constants
+    {
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.IO;
+using log4net;
+
+namespace Privevex.Noah.ActionConverters
+{
+	public class Converter500To100
+	{
+		/// <summary>
+		/// Reads the XML 500 layout and writes 100, dropping fields.
+		/// </summary>
+		public byte[] Convert(byte[] publicData)
+		{
+			return TAudioSession200.Create(500, publicData).Serialize(100);
+		}
+	}
+}

@@ -1,0 +1,292 @@
+using System;
+using System.Xml;
+
+namespace Privevex.Noah.ActionConverters
+{
+    /// <summary>
+    /// One difference-limen point. -32767 marks a missing value in every numeric field, both in
+    /// memory and in the blob.
+    /// </summary>
+    public class TDLIPoint : NoahObjectsCommon
+    {
+        private Int16 _Freq1;
+        private Int16 _Intensity1;
+        private Int16 _Freq2;
+        private Int16 _Intensity2;
+        private Int16 _ModSize;
+        private TPointStatus _Status;
+
+        public Int16 Freq1
+        {
+            get { return _Freq1; }
+            set { _Freq1 = value; }
+        }
+        public Int16 Intensity1
+        {
+            get { return _Intensity1; }
+            set { _Intensity1 = value; }
+        }
+        public Int16 Freq2
+        {
+            get { return _Freq2; }
+            set { _Freq2 = value; }
+        }
+        public Int16 Intensity2
+        {
+            get { return _Intensity2; }
+            set { _Intensity2 = value; }
+        }
+        public Int16 ModSize
+        {
+            get { return _ModSize; }
+            set { _ModSize = value; }
+        }
+        public TPointStatus Status
+        {
+            get { return _Status; }
+            set { _Status = value; }
+        }
+
+        /// <summary>
+        /// All numeric fields start as missing; Status starts as Normal, not Undefined.
+        /// </summary>
+        public void SetDefault()
+        {
+            _Freq1 = -32767;
+            _Intensity1 = -32767;
+            _Freq2 = -32767;
+            _Intensity2 = -32767;
+            _ModSize = -32767;
+            _Status = TPointStatus.Normal;
+        }
+
+        public TDLIPoint()
+        {
+            SetDefault();
+        }
+
+        public void Assign(TDLIPoint src)
+        {
+            InternalAssign(src);
+        }
+
+        internal void InternalAssign(TDLIPoint src)
+        {
+            _Freq1 = src.Freq1;
+            _Intensity1 = src.Intensity1;
+            _Freq2 = src.Freq2;
+            _Intensity2 = src.Intensity2;
+            _ModSize = src.ModSize;
+            _Status = src.Status;
+        }
+
+        /// <summary>
+        /// Six Int16 values in fixed order; the last is the status code.
+        /// </summary>
+        public override void Decode(BlobReader br)
+        {
+            _Freq1 = br.ReadInt16();
+            _Intensity1 = br.ReadInt16();
+            _Freq2 = br.ReadInt16();
+            _Intensity2 = br.ReadInt16();
+            _ModSize = br.ReadInt16();
+            // The status is parsed from the raw Int16 through TryParseEnum rather than a direct
+            // cast.
+            Utils.TryParseEnum(br.ReadInt16(), out _Status);
+        }
+
+        public override void Encode(BlobWriter bw)
+        {
+            bw.Write(_Freq1);
+            bw.Write(_Intensity1);
+            bw.Write(_Freq2);
+            bw.Write(_Intensity2);
+            bw.Write(_ModSize);
+            bw.Write((Int16)_Status);
+        }
+
+        public override void Decode100(BlobReader br)
+        {
+            _Freq1 = br.ReadInt16();
+            _Intensity1 = br.ReadInt16();
+            _Freq2 = br.ReadInt16();
+            _Intensity2 = br.ReadInt16();
+            _ModSize = br.ReadInt16();
+            Utils.TryParseEnum(br.ReadInt16(), out _Status);
+        }
+
+        public override void Encode100(BlobWriter bw)
+        {
+            bw.Write(_Freq1);
+            bw.Write(_Intensity1);
+            bw.Write(_Freq2);
+            bw.Write(_Intensity2);
+            bw.Write(_ModSize);
+            bw.Write((Int16)_Status);
+        }
+
+        /// <summary>
+        /// Writes nothing and returns false for an all-zero point or a point without Freq1; ModSize
+        /// and Status do not count as data here.
+        /// </summary>
+        public override bool Encode(NoahXmlWriter stream)
+        {
+            //if no data then don't encode
+            if (_Freq1 == 0 && _Intensity1 == 0 && _Freq2 == 0 && _Intensity2 == 0)
+                return false;
+
+            // Freq1 gates the whole point: without a frequency no Point element is written even if
+            // other fields hold values.
+            if (_Freq1 != -32767)
+            {
+                stream.WriteStartElement("Point");
+                if (_Freq1 != -32767)
+                    stream.WriteElementString("Freq1", (int)_Freq1, false);
+                if (_Intensity1 != -32767)
+                    stream.WriteElementString("Intensity1", _Intensity1 / 10.0, 1);
+                if (_Freq2 != -32767)
+                    stream.WriteElementString("Freq2", (int)_Freq2, false);
+                if (_Intensity2 != -32767)
+                    stream.WriteElementString("Intensity2", _Intensity2 / 10.0, 1);
+                if (_ModSize != -32767)
+                    stream.WriteElementString("ModSize", _ModSize / 10.0, 1);
+                // Undefined is left out of the XML, so reading it back yields the field's prior
+                // value instead.
+                if (_Status != TPointStatus.Undefined)
+                    stream.WriteElementString("Status", _Status.ToString(), false);
+                stream.WriteEndElement();
+
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Missing elements come back as -32767. Intensities and ModSize are scaled by 10 on read,
+        /// matching the tenths written by Encode.
+        /// </summary>
+        public override void Decode(XmlNode srcnode, XmlNamespaceManager nsmgr)
+        {
+            if (srcnode == null)
+                return;
+
+            _Freq1 = NoahXmlReader.getShortElement(srcnode, "Freq1", nsmgr, -32767, 1);
+            _Intensity1 = NoahXmlReader.getShortElement(srcnode, "Intensity1", nsmgr, -32767, 10);
+            _Freq2 = NoahXmlReader.getShortElement(srcnode, "Freq2", nsmgr, -32767, 1);
+            _Intensity2 = NoahXmlReader.getShortElement(srcnode, "Intensity2", nsmgr, -32767, 10);
+            _ModSize = NoahXmlReader.getShortElement(srcnode, "ModSize", nsmgr, -32767, 10);
+            // The current _Status is passed in, which appears to act as the fallback when Status
+            // is absent or unparseable.
+            Utils.Try2Parse(_Status, NoahXmlReader.getElementData(srcnode, "Status", nsmgr), out _Status);
+        }
+
+        /// <summary>
+        /// Orders by Freq1 only: equal frequencies compare as 0, and a missing frequency on other
+        /// sorts this point first.
+        /// </summary>
+        public int CompareTo(TDLIPoint other)
+        {
+            if (other._Freq1 == this._Freq1)
+                return 0;
+            if (other._Freq1 == -32767)
+                return -1;
+            return 1;
+        }
+    }
+
+    /// <summary>
+    /// DLI audiogram: measurement conditions followed by a fixed curve of 24 DLI points.
+    /// </summary>
+    public class TDLIAudiogram : NoahObjectsCommon
+    {
+        public TMeasCond MeasCond { get; private set; }
+        public NoahCollection<TDLIPoint> Curve { get; private set; }
+        public TDLIAudiogram()
+        {
+            MeasCond = new TMeasCond();
+            // The 24 slots set the blob size; reads and writes walk all of them with no count
+            // stored.
+            Curve = new NoahCollection<TDLIPoint>(24);
+        }
+
+        public void Assign(TDLIAudiogram src)
+        {
+            InternalAssign(src);
+        }
+
+        internal void InternalAssign(TDLIAudiogram src)
+        {
+            MeasCond.InternalAssign(src.MeasCond);
+            // Assumes src has at least 24 points.
+            for (int i = 0; i < Curve.Count; i++)
+                Curve[i].InternalAssign(src.Curve[i]);
+        }
+
+        public override void Decode(BlobReader br)
+        {
+            MeasCond.Decode(br);
+            // Exactly 24 six-field points must follow the conditions in the blob.
+            for (int i = 0; i < Curve.Count; i++)
+                Curve[i].Decode(br);
+        }
+
+        public override void Encode(BlobWriter bw)
+        {
+            MeasCond.Encode(bw);
+            for (int i = 0; i < Curve.Count; i++)
+                Curve[i].Encode(bw);
+        }
+
+        public override void Decode100(BlobReader br)
+        {
+            MeasCond.Decode100(br);
+            for (int i = 0; i < Curve.Count; i++)
+                Curve[i].Decode100(br);
+        }
+
+        public override void Encode100(BlobWriter bw)
+        {
+            MeasCond.Encode100(bw);
+            for (int i = 0; i < Curve.Count; i++)
+                Curve[i].Encode100(bw);
+        }
+
+        /// <summary>
+        /// False unless both the conditions and some point were written; EndBegin gets the same
+        /// result.
+        /// </summary>
+        public override bool Encode(NoahXmlWriter stream)
+        {
+            stream.Begin();
+            stream.WriteStartElement("TDLIAudiogram");
+            bool res = MeasCond.Encode(stream);
+            if (res)
+            {
+                bool hasCurve = false;
+                // Passes a null name, unlike the tone-point audiograms, so points are written
+                // without a named curve wrapper.
+                Utils.ArrayEncode(Curve, stream, (string)null, ref hasCurve);
+                res = hasCurve;
+            }
+            stream.WriteEndElement();
+            stream.EndBegin(res);
+            return res;
+        }
+
+        public override void Decode(XmlNode srcnode, XmlNamespaceManager nsmgr)
+        {
+            if (srcnode == null)
+                return;
+            MeasCond.Decode(srcnode.SelectSingleNode(TTMLNames.MeasCond, nsmgr), nsmgr);
+            XmlNodeList nodeList = srcnode.SelectNodes("Curve", nsmgr);
+            if (nodeList != null)
+            {
+                // Nodes fill slots in order; more than 24 Curve nodes would index past the end.
+                int i = 0; foreach (XmlNode node in nodeList)
+                {
+                    Curve[i++].Decode(node, nsmgr);
+                }
+            };
+        }
+    }
+}
