@@ -18,8 +18,8 @@ namespace Privevex.Noah.ActionConverters
         internal byte[] Convert(byte[] publicData)
         {
             // convert byte array to XDocument
-            var xDoc = Utility.XDocumentUtils.UpdateDefaultNamespace(
-                Utility.XDocumentUtils.GetXDocument(publicData), VersionStrings.v_5_0_2);
+            var xDoc = XDocumentUtils.UpdateDefaultNamespace(
+                XDocumentUtils.GetXDocument(publicData), VersionStrings.v_5_0_2);
 
             // The root attributes are rewritten before the speech points are extended. Both steps
             // work on the same document after its default namespace has been updated.
@@ -29,7 +29,7 @@ namespace Privevex.Noah.ActionConverters
             this.ExtendSpeechPoints(xDoc);
 
             // convert XDocument back to byte array and return
-            return Utility.XDocumentUtils.GetByteArray(xDoc, SaveOptions.DisableFormatting);
+            return XDocumentUtils.GetByteArray(xDoc, SaveOptions.DisableFormatting);
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Xml;
-using Privevex.Noah.ActionConverters.Bases;
 
 namespace Privevex.Noah.ActionConverters
 {

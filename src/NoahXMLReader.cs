@@ -17,6 +17,22 @@ namespace Privevex.Noah.ActionConverters
         /// </summary>
         private static readonly CultureInfo MyCultureInfo = new CultureInfo("en-US");
 
+        /// <summary>
+        /// The DataSet root that the REM, HIT and remote-control converters write, in no namespace.
+        /// </summary>
+        public const String dataset_path = "/DataSet";
+
+        /// <summary>
+        /// The unset value of a short.
+        /// </summary>
+        public const short NotSpecifiedShort = -32767;
+
+        public static class TagNames
+        {
+            public const String Meas_Cond = "MEAS_COND";
+            public const String Meas_Point = "MEAS_POINT";
+        }
+
 
         /// <summary>
         /// Returns the inner text of the node.

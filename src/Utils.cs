@@ -7,6 +7,11 @@ namespace Privevex.Noah.ActionConverters
 {
 	public static class Utils
 	{
+		// root, namespace prefix and URI, and source-format attribute of the impedance 500 document
+		public const string NOAH_DOCNAME_IMPEDANCE_DEFAULT = "Impedance";
+		public const string NOAH_DOCNS_DEFAULT = "ns";
+		public const string NOAH_DOCNSSCHEMA_DEFAULT = "http://www.privevex.com/impedance";
+		public const string NOAH_PUBLICFORMAT_V500RAWFORMATATTRIBUTE = "convertedFromDataStandard";
 
 		public static bool IsOfDataFormat(Int16 datatype, Int16 dt)
 		{

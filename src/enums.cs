@@ -202,4 +202,14 @@ namespace Privevex.Noah.ActionConverters
         Undefined                  = -32767
 
     }
+
+    public enum NoahDataType : short {
+        DT_HEARINST_MAIN           = 129,
+        DT_HEARINST_CSM            = 130,
+        DT_HEARINST_FIT_MAIN       = 131,
+        DT_HEARINST_FIT_CSM        = 132
+    }
+    public enum HearInstDataFormat : short {
+        BLOB                       = 100
+    }
 }

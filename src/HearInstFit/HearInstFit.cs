@@ -63,7 +63,7 @@ namespace Privevex.Noah.ActionConverters.HearInstFit
                     if (node == null)
                     {
                         // データが見つからない
-                        log.Instance.WarnFormat(LocalizeValues.SERI_ELEMENT_NOT_FOUND, dataType, fromFormat, toFormat);
+                        ActionLog.log.WarnFormat(LocalizeValues.SERI_ELEMENT_NOT_FOUND, dataType, fromFormat, toFormat);
                     }
                     hifit.Decode(node , nsmgr);
                 }

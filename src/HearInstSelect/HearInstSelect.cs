@@ -73,7 +73,7 @@ namespace Privevex.Noah.ActionConverters.HearInstSelect
                     if (node == null)
                     {
                         // データが見つからない
-                        log.Instance.WarnFormat(LocalizeValues.SERI_ELEMENT_NOT_FOUND, dataType, fromFormat, toFormat);
+                        ActionLog.log.WarnFormat(LocalizeValues.SERI_ELEMENT_NOT_FOUND, dataType, fromFormat, toFormat);
                     }
                     hidev.Decode(node, nsmgr);
                 }

@@ -412,12 +412,12 @@ namespace Privevex.Noah.ActionConverters.Impedance
                 // read here overwrites it. Later decodes in the same process, including those of
                 // other records, therefore inherit the last unit seen. This shared state also
                 // makes concurrent conversions order dependent.
-                ArgUnit1 = Utils.TryParseEnumWithDefault<TUnit>(br.ReadInt16(), (TUnit)UndefinedValue, ref parseerrors, Impedance.DefaultArgumentUnitValue);
+                ArgUnit1 = Utility.Utils.TryParseEnumWithDefault<TUnit>(br.ReadInt16(), (TUnit)UndefinedValue, ref parseerrors, Impedance.DefaultArgumentUnitValue);
                 if (ArgUnit1 != (TUnit)UndefinedValue)
                     Impedance.DefaultArgumentUnitValue = (short)ArgUnit1;
                 // ArgUnit2 falls back to the value ArgUnit1 may have just stored in the shared
                 // default, so an invalid second unit takes on the first unit of the same pair.
-                ArgUnit2 = Utils.TryParseEnumWithDefault<TUnit>(br.ReadInt16(), (TUnit)UndefinedValue, ref parseerrors, Impedance.DefaultArgumentUnitValue);
+                ArgUnit2 = Utility.Utils.TryParseEnumWithDefault<TUnit>(br.ReadInt16(), (TUnit)UndefinedValue, ref parseerrors, Impedance.DefaultArgumentUnitValue);
                 if (ArgUnit2 != (TUnit)UndefinedValue)
                     Impedance.DefaultArgumentUnitValue = (short)ArgUnit2;
             }

@@ -79,7 +79,7 @@ namespace Privevex.Noah.ActionConverters.Utility
             }
             catch (Exception ex)
             {
-                NoahActionConverters.log.ErrorFormat("Error writing to blob : {0}", ex);
+                ActionLog.log.ErrorFormat("Error writing to blob : {0}", ex);
                 throw;
             }
         }
@@ -102,7 +102,7 @@ namespace Privevex.Noah.ActionConverters.Utility
             }
             catch (Exception ex)
             {
-                NoahActionConverters.log.ErrorFormat("Error writing to blob : {0}", ex);
+                ActionLog.log.ErrorFormat("Error writing to blob : {0}", ex);
                 throw;
             }
         }

@@ -10,6 +10,8 @@ namespace Privevex.Noah.ActionConverters.Utility
         public static readonly bool bDontStripUnusedData = true;
         // in case of unrecognised event
         public static readonly bool bDontStripUndefinedData = true;
+        // the unset value of a short
+        public const short notassignedS = -32767;
 
     }
 }

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
-using Privevex.Noah.DataInterfaces;
 
 namespace Privevex.Noah.ActionConverters.Utility
 {
@@ -146,7 +145,7 @@ namespace Privevex.Noah.ActionConverters.Utility
             }
             catch (Exception e)
             {
-                NoahActionConverters.log.ErrorFormat("XML Reading Error : {0}", e);
+                ActionLog.log.ErrorFormat("XML Reading Error : {0}", e);
             }
 
             return retvalue;
@@ -191,7 +190,7 @@ namespace Privevex.Noah.ActionConverters.Utility
             {
                 // Unlike the numeric readers, a date failure is swallowed and the caller gets
                 // MinValue.
-                NoahActionConverters.log.ErrorFormat("XML Reading Error, {0} : {1}", date1, e);
+                ActionLog.log.ErrorFormat("XML Reading Error, {0} : {1}", date1, e);
             }
             return retvalue;
         }
@@ -237,7 +236,7 @@ namespace Privevex.Noah.ActionConverters.Utility
             }
             catch (Exception e)
             {
-                NoahActionConverters.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
+                ActionLog.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
                 throw;
             }
             return retvalue;
@@ -270,7 +269,7 @@ namespace Privevex.Noah.ActionConverters.Utility
             }
             catch (Exception e)
             {
-                NoahActionConverters.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
+                ActionLog.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
                 throw;
             }
             return retvalue;
@@ -300,7 +299,7 @@ namespace Privevex.Noah.ActionConverters.Utility
             }
             catch (Exception e)
             {
-                NoahActionConverters.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
+                ActionLog.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
                 throw;
             }
             return retvalue;
@@ -331,8 +330,8 @@ namespace Privevex.Noah.ActionConverters.Utility
             }
             catch (Exception e)
             {
-                NoahActionConverters.log.DebugFormat("XML Conversion Error, {0}, {1}", token, value);
-                NoahActionConverters.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
+                ActionLog.log.DebugFormat("XML Conversion Error, {0}, {1}", token, value);
+                ActionLog.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
                 throw;
             }
             return retvalue;
@@ -364,7 +363,7 @@ namespace Privevex.Noah.ActionConverters.Utility
             }
             catch (Exception e)
             {
-                NoahActionConverters.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
+                ActionLog.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
                 throw;
             }
             return retvalue;
@@ -391,7 +390,7 @@ namespace Privevex.Noah.ActionConverters.Utility
             }
             catch (Exception e)
             {
-                NoahActionConverters.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
+                ActionLog.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
                 throw;
             }
             return retvalue;
@@ -417,7 +416,7 @@ namespace Privevex.Noah.ActionConverters.Utility
             }
             catch (Exception e)
             {
-                NoahActionConverters.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
+                ActionLog.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
                 throw;
             }
             return retvalue;
@@ -447,7 +446,7 @@ namespace Privevex.Noah.ActionConverters.Utility
             }
             catch
             {
-                NoahActionConverters.log.DebugFormat("XML Conversion Error, {0}, {1}", token, value);
+                ActionLog.log.DebugFormat("XML Conversion Error, {0}, {1}", token, value);
                 throw;
             }
             return retvalue;
@@ -473,7 +472,7 @@ namespace Privevex.Noah.ActionConverters.Utility
             }
             catch (Exception e)
             {
-                NoahActionConverters.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
+                ActionLog.log.ErrorFormat("XML Reading Error, {0}, {1} : {2}", token, value, e);
                 throw;
             }
             return retvalue;

@@ -71,7 +71,7 @@ namespace NoahActionConverters.Impedance
             }
             catch (Exception exception)
             {
-                ErrorLogger.log.ErrorFormat("Converter", exception);
+                ActionLog.log.ErrorFormat("Converter", exception);
             }
         }
 

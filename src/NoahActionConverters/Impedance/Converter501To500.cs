@@ -50,7 +50,7 @@ namespace NoahActionConverters.Impedance
             }
             catch (Exception exception)
             {
-                log4net.Log.log.ErrorFormat("Impedance_501To500.Execute failed in {0}", exception);
+                ActionLog.log.ErrorFormat("Impedance_501To500.Execute failed in {0}", exception);
             }
         }
 
@@ -627,7 +627,7 @@ namespace NoahActionConverters.Impedance
                 }
                 catch (Exception exception)
                 {
-                    log4net.Log.log.ErrorFormat("Impedance_501To500.ConvertReflexCurves failed in {0}", exception);
+                    ActionLog.log.ErrorFormat("Impedance_501To500.ConvertReflexCurves failed in {0}", exception);
                 }
             }
             return results;
@@ -641,7 +641,7 @@ namespace NoahActionConverters.Impedance
             }
             catch (Exception xmlBoolConversionException)
             {
-                log4net.Log.log.ErrorFormat("Impedance_501To500.GetXmlBool failed in {0}", xmlBoolConversionException);
+                ActionLog.log.ErrorFormat("Impedance_501To500.GetXmlBool failed in {0}", xmlBoolConversionException);
             }
             return default(bool?);
         }

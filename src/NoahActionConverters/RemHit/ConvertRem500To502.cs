@@ -21,7 +21,7 @@ namespace NoahActionConverters.RemHit
         {
             try
             {
-                var doc500 = publicData.GetXDocument();
+                var doc500 = XDocumentUtils.GetXDocument(publicData);
                 var doc502 = CreateEmptyXmlDocument("urn:oasis:names:tc:hearingdevicerem:1:0", 502, false, 500);
                 // The default namespace is read back from the xmlns attribute, so the helpers
                 // below build their names in the same namespace as the root.
@@ -40,18 +40,18 @@ namespace NoahActionConverters.RemHit
                 // no content, including an Approve container whose children were all skipped.
                 // Elements that hold only attributes are dropped too.
                 doc502.Root?.Descendants().Where(e => e.IsEmpty).Remove();
-                return doc502.GetByteArray();
+                return XDocumentUtils.GetByteArray(doc502, SaveOptions.DisableFormatting);
             }
             catch (Exception e)
             {
                 // Any exception from a helper ends up here, for example a missing
                 // TargetParameterValue or a duplicate point type in one IntendedOutput block. The
                 // whole entry then yields null rather than a partial document.
-                LogHandler.log.ErrorFormat(Resources.conversion_of_converter_503_001, e);
+                ActionLog.log.ErrorFormat(Resources.conversion_of_converter_503_001, e);
             }
             // This is reached only after a failure, because a successful conversion returns inside
             // the try.
-            LogHandler.log.Warn(Resources.conversion_of_converter_503_003);
+            ActionLog.log.Warn(Resources.conversion_of_converter_503_003);
             return null;
         }
 

@@ -429,7 +429,7 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit100
       }
       catch (Exception ex)
       {
-        log4net.l.log.ErrorFormat("ParseRemData100.ParseData: Exception: {0}", ex);
+        ActionLog.log.ErrorFormat("ParseRemData100.ParseData: Exception: {0}", ex);
         throw;
       }
     }
@@ -451,7 +451,7 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit100
       }
       catch (Exception ex)
       {
-        log4net.l.log.ErrorFormat("ParseRemData100.Encode: Exception: {0}", ex);
+        ActionLog.log.ErrorFormat("ParseRemData100.Encode: Exception: {0}", ex);
         throw;
       }
     }

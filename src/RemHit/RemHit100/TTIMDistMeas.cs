@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using Noah;
 using System.Collections.Generic;
 
 namespace Privevex.Noah.ActionConverters.RemHit.RemHit100 {

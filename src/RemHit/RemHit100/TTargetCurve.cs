@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Noah;
 
 namespace Privevex.Noah.ActionConverters.RemHit.RemHit100 {
   /// <summary>

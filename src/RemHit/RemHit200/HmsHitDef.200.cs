@@ -240,7 +240,7 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit200 {
     internal bool Encode(NoahXmlWriter stream) {
       bool bWriteData = false;
       stream.Begin();
-      stream.WriteStartElement(NoahXmlReader.TagNames.Meas_Curve);
+      stream.WriteStartElement(NoahXmlReader.TagNames.Meas_Cond);
       MeasCond.Encode(stream);
       stream.WriteEndElement();
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Privevex.Noah.ActionConverters.Calc;
 
 namespace Privevex.Noah.ActionConverters.RemHit.RemHit200
 {
@@ -813,7 +814,7 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit200
 			}
 			catch (Exception ex)
 			{
-				log4net.NoahLog.log.ErrorFormat("ParseData: {0}", ex);
+				ActionLog.log.ErrorFormat("ParseData: {0}", ex);
 				throw;
 			}
 		}
@@ -836,7 +837,7 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit200
 			}
 			catch (Exception ex)
 			{
-				log4net.NoahLog.log.ErrorFormat("Encode: {0}", ex);
+				ActionLog.log.ErrorFormat("Encode: {0}", ex);
 				throw;
 			}
 		}

@@ -1,0 +1,32 @@
+using System;
+using System.Text;
+using NoahDataInterfaces;
+using Privevex.Noah.ActionConverters;
+using Xunit;
+
+public class ConvertActionTests
+{
+    internal static byte[] Convert(short dataType, short fromFormat, short toFormat, byte[] data)
+    {
+        IConvert converter = new ConvertAction();
+        return converter.ConvertData(dataType, fromFormat, toFormat, data);
+    }
+
+    [Fact]
+    public void UnknownDataTypeThrows()
+    {
+        Assert.Throws<ArgumentOutOfRangeException>(() => Convert(2, 100, 500, new byte[] { 1 }));
+    }
+
+    [Fact]
+    public void FitRecordGoesTo500AndBack()
+    {
+        var record = new byte[20];
+        Encoding.ASCII.GetBytes("20230415").CopyTo(record, 0);
+        record[12] = 7;
+
+        var xml = Convert(131, 100, 500, record);
+        Assert.Contains("2023-04-15", Encoding.UTF8.GetString(xml));
+        Assert.Equal(record, Convert(131, 500, 100, xml));
+    }
+}
