@@ -98,9 +98,9 @@ namespace Privevex.Noah.ActionConverters
                     return null;
                 }
 
-                // A data element without a bin.base64 child makes SelectSingleNode return null and
-                // this line throws NullReferenceException; invalid base64 throws FormatException.
-                string data = node.SelectSingleNode("ns:bin.base64", nsmgr).InnerText;
+                // The payload is the base64 text of the data element; invalid base64 throws
+                // FormatException.
+                string data = node.InnerText;
                 return Convert.FromBase64String(data);
             }
         }

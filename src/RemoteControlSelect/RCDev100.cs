@@ -47,7 +47,7 @@ namespace Privevex.Noah.ActionConverters.RemoteControlSelect
             {
                 TypeName = NoahXmlReader.getElementData(srcnode, "TypeName", nsmgr);
                 SerialNo = NoahXmlReader.getElementData(srcnode, "SerialNo", nsmgr);
-                var bn = srcnode.SelectSingleNode("h:BatteryType", nsmgr);
+                var bn = srcnode.SelectSingleNode("BatteryType", nsmgr);
                 if (bn != null)
                 {
                     BatteryType = NoahXmlReader.getShortElement(bn, "Value", nsmgr, 0, 1);
