@@ -185,7 +185,7 @@ namespace Privevex.Noah.ActionConverters
          _SerialNo = NoahXmlReader.getElementData(srcnode, "SerialNo", nsmgr);
          // The calibration date is decoded only if its element exists, so an absent element leaves
          // the current date untouched.
-         if (srcnode.SelectSingleNode("DateOfLastCalibration", nsmgr) != null)
+         if (srcnode.SelectSingleNode("DateAndTime", nsmgr) != null)
             _DateOfLastCalibration.Decode(srcnode, nsmgr);
          _TestMethod = NoahXmlReader.getElementData(srcnode, "TestMethod", nsmgr);
          _TestReliability = NoahXmlReader.getElementData(srcnode, "TestReliability", nsmgr);
@@ -327,12 +327,11 @@ namespace Privevex.Noah.ActionConverters
       public override void Decode(XmlNode srcnode, XmlNamespaceManager nsmgr)
       {
          if (srcnode == null) return;
-         // Paths are relative to srcnode and go through THRAudiogram/THRCalcValues, so srcnode
-         // must be the parent of THRAudiogram.
-         _LeftEar1 = ParseEnumFlags(srcnode.SelectNodes("THRAudiogram/THRCalcValues/LeftEar1", nsmgr));
-         _LeftEar2 = ParseEnumFlags(srcnode.SelectNodes("THRAudiogram/THRCalcValues/LeftEar2", nsmgr));
-         _RightEar1 = ParseEnumFlags(srcnode.SelectNodes("THRAudiogram/THRCalcValues/RightEar1", nsmgr));
-         _RightEar2 = ParseEnumFlags(srcnode.SelectNodes("THRAudiogram/THRCalcValues/RightEar2", nsmgr));
+         // srcnode is the ToneAvgCalcValues element that holds the flag elements.
+         _LeftEar1 = ParseEnumFlags(srcnode.SelectNodes("LeftEar1", nsmgr));
+         _LeftEar2 = ParseEnumFlags(srcnode.SelectNodes("LeftEar2", nsmgr));
+         _RightEar1 = ParseEnumFlags(srcnode.SelectNodes("RightEar1", nsmgr));
+         _RightEar2 = ParseEnumFlags(srcnode.SelectNodes("RightEar2", nsmgr));
       }
    }
 

@@ -361,9 +361,9 @@ namespace Privevex.Noah.ActionConverters
                     data = data.Trim(trimChars);
                     if (data.Length > 0)
                     {
-                        // The value is scaled before the cast: "1.25" with Mulfactor 100 gives
-                        // 125. Any fraction left after scaling is cut off.
-                        result = (short)(Double.Parse(data, CultureInfo.InvariantCulture) * Mulfactor);
+                        // The value is scaled and rounded: "1.25" with Mulfactor 100 gives 125,
+                        // and "4.35" gives 435, not the 434.99... of the product.
+                        result = (short)Math.Round(Double.Parse(data, CultureInfo.InvariantCulture) * Mulfactor);
                     }
                 }
             }

@@ -268,10 +268,10 @@ namespace Privevex.Noah.ActionConverters
             if (srcnode == null)
                 return;
             MeasCond.Decode(srcnode.SelectSingleNode(TTMLNames.MeasCond, nsmgr), nsmgr);
-            XmlNodeList nodeList = srcnode.SelectNodes("Curve", nsmgr);
+            XmlNodeList nodeList = srcnode.SelectNodes("Point", nsmgr);
             if (nodeList != null)
             {
-                // Nodes fill slots in order; more than 24 Curve nodes would index past the end.
+                // Nodes fill slots in order; more than 24 Point nodes would index past the end.
                 int i = 0; foreach (XmlNode node in nodeList)
                 {
                     Curve[i++].Decode(node, nsmgr);

@@ -613,7 +613,7 @@ namespace Privevex.Noah.ActionConverters
 			if (srcnode == null)
 				return;
 
-			XmlNodeList nodes = srcnode.SelectNodes("noah:ToneTHRAudiogram", nsmgr);
+			XmlNodeList nodes = srcnode.SelectNodes("THRAudiogram", nsmgr);
 			if (nodes != null)
 			{
 				int cnt = 0;
@@ -623,7 +623,7 @@ namespace Privevex.Noah.ActionConverters
 				}
 			}
 
-			nodes = srcnode.SelectNodes("noah:ToneUCLAudiogram", nsmgr);
+			nodes = srcnode.SelectNodes("UCLAudiogram", nsmgr);
 			if (nodes != null)
 			{
 				int cnt = 0;
@@ -632,7 +632,7 @@ namespace Privevex.Noah.ActionConverters
 					this.ToneUCLAudiogram[cnt++].Decode(node, nsmgr);
 				}
 			}
-			nodes = srcnode.SelectNodes("noah:ToneMCLAudiogram", nsmgr);
+			nodes = srcnode.SelectNodes("MCLAudiogram", nsmgr);
 			if (nodes != null)
 			{
 				int cnt = 0;
@@ -641,7 +641,7 @@ namespace Privevex.Noah.ActionConverters
 					this.ToneMCLAudiogram[cnt++].Decode(node, nsmgr);
 				}
 			}
-			nodes = srcnode.SelectNodes("noah:SpeechDLAudiogram", nsmgr);
+			nodes = srcnode.SelectNodes("SpeechDL", nsmgr);
 			if (nodes != null)
 			{
 				int cnt = 0;
@@ -650,7 +650,7 @@ namespace Privevex.Noah.ActionConverters
 					this.SpeechDLAudiogram[cnt++].Decode(node, nsmgr);
 				}
 			}
-			nodes = srcnode.SelectNodes("noah:SpeechSRTAudiogram", nsmgr);
+			nodes = srcnode.SelectNodes("SpeechSRTAudiogram", nsmgr);
 			if (nodes != null)
 			{
 				int cnt = 0;
@@ -659,7 +659,7 @@ namespace Privevex.Noah.ActionConverters
 					this.SpeechSRTAudiogram[cnt++].Decode(node, nsmgr);
 				}
 			}
-			nodes = srcnode.SelectNodes("noah:SpeechMCLAudiogram", nsmgr);
+			nodes = srcnode.SelectNodes("SpeechMCLAudiogram", nsmgr);
 			if (nodes != null)
 			{
 				int cnt = 0;
@@ -668,7 +668,7 @@ namespace Privevex.Noah.ActionConverters
 					this.SpeechMCLAudiogram[cnt++].Decode(node, nsmgr);
 				}
 			}
-			nodes = srcnode.SelectNodes("noah:SpeechUCLAudiogram", nsmgr);
+			nodes = srcnode.SelectNodes("SpeechUCLAudiogram", nsmgr);
 			if (nodes != null)
 			{
 				int cnt = 0;
@@ -681,11 +681,11 @@ namespace Privevex.Noah.ActionConverters
 			#region ToneNotes
 			// SelectSingleNode may return null for an absent element; the shown Decode guards only
 			// against its own null srcnode.
-			this.ToneNotes.Decode(srcnode.SelectSingleNode("noah:ToneNotes", nsmgr), nsmgr);
-			this.SpeechNotes.Decode(srcnode.SelectSingleNode("noah:SpeechNotes", nsmgr), nsmgr);
-			this.ToneAvgCalcValues.Decode(srcnode.SelectSingleNode("noah:ToneAvgCalcValues", nsmgr), nsmgr);
+			this.ToneNotes.Decode(srcnode.SelectSingleNode("ToneNotes", nsmgr), nsmgr);
+			this.SpeechNotes.Decode(srcnode.SelectSingleNode("SpeechNotes", nsmgr), nsmgr);
+			this.ToneAvgCalcValues.Decode(srcnode.SelectSingleNode("ToneAvgCalcValues", nsmgr), nsmgr);
 
-			nodes = srcnode.SelectNodes("noah:DecayAudiogram", nsmgr);
+			nodes = srcnode.SelectNodes("DecayAudiogram", nsmgr);
 			if (nodes != null)
 			{
 				int cnt = 0;
@@ -694,7 +694,7 @@ namespace Privevex.Noah.ActionConverters
 					this.DecayAudiogram[cnt++].Decode(node, nsmgr);
 				}
 			}
-			nodes = srcnode.SelectNodes("noah:ABLBAudiogram", nsmgr);
+			nodes = srcnode.SelectNodes("TABLBAudiogram", nsmgr);
 			if (nodes != null)
 			{
 				int cnt = 0;
@@ -703,7 +703,7 @@ namespace Privevex.Noah.ActionConverters
 					this.ABLBAudiogram[cnt++].Decode(node, nsmgr);
 				}
 			}
-			nodes = srcnode.SelectNodes("noah:StengerAudiogram", nsmgr);
+			nodes = srcnode.SelectNodes("TStengerAudiogram", nsmgr);
 			if (nodes != null)
 			{
 				int cnt = 0;
@@ -712,7 +712,7 @@ namespace Privevex.Noah.ActionConverters
 					this.StengerAudiogram[cnt++].Decode(node, nsmgr);
 				}
 			}
-			nodes = srcnode.SelectNodes("noah:DLIAudiogram", nsmgr);
+			nodes = srcnode.SelectNodes("TDLIAudiogram", nsmgr);
 			if (nodes != null)
 			{
 				int cnt = 0;
@@ -721,7 +721,7 @@ namespace Privevex.Noah.ActionConverters
 					this.DLIAudiogram[cnt++].Decode(node, nsmgr);
 				}
 			}
-			nodes = srcnode.SelectNodes("noah:DLFAudiogram", nsmgr);
+			nodes = srcnode.SelectNodes("TDLFAudiogram", nsmgr);
 			if (nodes != null)
 			{
 				int cnt = 0;
@@ -730,7 +730,7 @@ namespace Privevex.Noah.ActionConverters
 					this.DLFAudiogram[cnt++].Decode(node, nsmgr);
 				}
 			}
-			nodes = srcnode.SelectNodes("noah:SiSiAudiogram", nsmgr);
+			nodes = srcnode.SelectNodes("SiSiAudiogram", nsmgr);
 			if (nodes != null)
 			{
 				int cnt = 0;
@@ -859,7 +859,7 @@ namespace Privevex.Noah.ActionConverters
 						XmlNamespaceManager nsmgr = new XmlNamespaceManager(dom.NameTable);
 						nsmgr.AddNamespace("noah", "http://www.vendor.example/noahdatalayer");
 						// The root is selected without a prefix, so it must be the TAudioSession
-						// element in no namespace. Its children are matched in the noah namespace.
+						// element in no namespace, as are its children.
 						XmlNode node = dom.SelectSingleNode("TAudioSession", nsmgr);
 						record500.Decode(node, nsmgr);
 					}

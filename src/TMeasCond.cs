@@ -643,13 +643,13 @@ namespace Privevex.Noah.ActionConverters
 
         /// <summary>
         /// Returns false and writes nothing when every field is unset, so callers can leave out an
-        /// empty element. Otherwise it writes one TMeasCond element and returns true.
+        /// empty element. Otherwise it writes one MeasCond element and returns true.
         /// </summary>
         public override Boolean Encode(NoahXmlWriter stream)
         {
             if (HasDefaultValuesOnly()) return false;
 
-            stream.WriteStartElement("TMeasCond");
+            stream.WriteStartElement(TTMLNames.MeasCond);
 
             // Signal type, signal output and dB weighting are always written. An Undefined value
             // is replaced by the matching "no signal / no output / no weighting" member. Because
@@ -716,7 +716,7 @@ namespace Privevex.Noah.ActionConverters
 
             // The end element must pair with the WriteStartElement above. Every early exit happens
             // before the start element is written.
-            stream.WriteEndElement(); // TMeasCond
+            stream.WriteEndElement(); // MeasCond
 
             return true;
         }

@@ -118,7 +118,7 @@ namespace Privevex.Noah.ActionConverters
             // Begin is paired with EndBegin below, which receives whether anything was written;
             // every path must reach that call.
             stream.Begin();
-            stream.WriteStartElement("");
+            stream.WriteStartElement("SpeechSRTAudiogram");
 
             // The curve is only written when the conditions produced output; an audiogram without
             // conditions reports nothing, even if it has points.
@@ -126,7 +126,7 @@ namespace Privevex.Noah.ActionConverters
             if (exist)
             {
                 bool e = false;
-                Utils.ArrayEncode(Curve, stream, "", ref e);
+                Utils.ArrayEncode(Curve, stream, "SpeechPoint", ref e);
                 // The result is true only when both the conditions and the curve produced output,
                 // and that flag is what EndBegin receives and the caller gets back.
                 exist = e;
@@ -150,9 +150,9 @@ namespace Privevex.Noah.ActionConverters
 
             // Conditions are decoded even when the curve nodes are absent, so one part can load
             // without the other.
-            MeasCond.Decode(srcnode.SelectSingleNode("", nsmgr), nsmgr);
+            MeasCond.Decode(srcnode.SelectSingleNode(TTMLNames.MeasCond, nsmgr), nsmgr);
 
-            var nodes = srcnode.SelectNodes("", nsmgr);
+            var nodes = srcnode.SelectNodes("SpeechPoint", nsmgr);
             if (nodes != null)
             {
                 // Matched nodes fill the slots in document order starting at 0; slots with no
@@ -280,7 +280,7 @@ namespace Privevex.Noah.ActionConverters
         public override bool Encode(NoahXmlWriter stream)
         {
             stream.Begin();
-            stream.WriteStartElement("");
+            stream.WriteStartElement("SpeechMCLAudiogram");
 
             // The curve is only written when the conditions produced output, and the flag ends
             // true only if both parts did.
@@ -288,7 +288,7 @@ namespace Privevex.Noah.ActionConverters
             if (exist)
             {
                 bool e = false;
-                Utils.ArrayEncode(Curve, stream, "", ref e);
+                Utils.ArrayEncode(Curve, stream, "SpeechPoint", ref e);
                 exist = e;
             }
 
@@ -308,9 +308,9 @@ namespace Privevex.Noah.ActionConverters
             if (srcnode == null)
                 return;
 
-            MeasCond.Decode(srcnode.SelectSingleNode("", nsmgr), nsmgr);
+            MeasCond.Decode(srcnode.SelectSingleNode(TTMLNames.MeasCond, nsmgr), nsmgr);
 
-            var nodes = srcnode.SelectNodes("", nsmgr);
+            var nodes = srcnode.SelectNodes("SpeechPoint", nsmgr);
             if (nodes != null)
             {
                 // Matched nodes fill the slots in document order starting at 0; unmatched slots
@@ -438,7 +438,7 @@ namespace Privevex.Noah.ActionConverters
         public override bool Encode(NoahXmlWriter stream)
         {
             stream.Begin();
-            stream.WriteStartElement("");
+            stream.WriteStartElement("SpeechUCLAudiogram");
 
             // The curve is only written when the conditions produced output, and the flag ends
             // true only if both parts did.
@@ -446,7 +446,7 @@ namespace Privevex.Noah.ActionConverters
             if (exist)
             {
                 bool e = false;
-                Utils.ArrayEncode(Curve, stream, "", ref e);
+                Utils.ArrayEncode(Curve, stream, "SpeechPoint", ref e);
                 exist = e;
             }
 
@@ -466,9 +466,9 @@ namespace Privevex.Noah.ActionConverters
             if (srcnode == null)
                 return;
 
-            MeasCond.Decode(srcnode.SelectSingleNode("", nsmgr), nsmgr);
+            MeasCond.Decode(srcnode.SelectSingleNode(TTMLNames.MeasCond, nsmgr), nsmgr);
 
-            var nodes = srcnode.SelectNodes("",nsmgr);
+            var nodes = srcnode.SelectNodes("SpeechPoint",nsmgr);
             if (nodes != null)
             {
                 // Matched nodes fill the slots in document order starting at 0; unmatched slots

@@ -26,11 +26,12 @@ namespace Privevex.Noah.ActionConverters
         private static XDocument GetUpdatedXDocument(XDocument source, XNamespace originalNamespace, XNamespace newNamespace)
         {
             // The default namespace is read once before renaming, so only elements originally in
-            // it are moved.
+            // it are moved. A default namespace declaration on a moved element moves with it.
             foreach (var element in source.Descendants().Where(x => x.Name.Namespace.Equals(originalNamespace)))
             {
                 if (!element.Name.Equals(null))
                     element.Name = newNamespace + element.Name.LocalName;
+                element.Attribute("xmlns")?.SetValue(newNamespace.NamespaceName);
             }
 
 
