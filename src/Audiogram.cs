@@ -61,6 +61,10 @@ namespace Privevex.Noah.ActionConverters
     [NoahActionConverterInstall(new short[] { 4 }, 200, 100, false)]
     [NoahActionConverterInstall(new short[] { 4 }, 200, 500, false)]
     [NoahActionConverterInstall(new short[] { 4 }, 500, 100, false)]
+    [NoahActionConverterInstall(new short[] { 3 }, 500, 502, false)]
+    [NoahActionConverterInstall(new short[] { 3 }, 502, 500, false)]
+    [NoahActionConverterInstall(new short[] { 4 }, 500, 502, false)]
+    [NoahActionConverterInstall(new short[] { 4 }, 502, 500, false)]
     public class ConvertAction : IConvert
     {
         /// <summary>

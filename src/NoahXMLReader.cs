@@ -389,9 +389,9 @@ namespace Privevex.Noah.ActionConverters
                     data = data.Trim(trimChars);
                     if (data.Length > 0)
                     {
-                        // Parsed with the current culture, unlike the double-based readers, which
-                        // use invariant culture.
-                        result = UInt16.Parse(data);
+                        // Parsed as a double with invariant culture, as the writer writes these
+                        // values with decimals: "1400.000" gives 1400.
+                        result = (ushort)Math.Round(Double.Parse(data, CultureInfo.InvariantCulture));
                     }
                 }
             }

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using NoahDataInterfaces;
 using Privevex.Noah.ActionConverters;
@@ -10,6 +12,12 @@ public class ConvertActionTests
     {
         IConvert converter = new ConvertAction();
         return converter.ConvertData(dataType, fromFormat, toFormat, data);
+    }
+
+    internal static bool Registered(short dataType, short fromFormat, short toFormat)
+    {
+        return typeof(ConvertAction).GetCustomAttributes<NoahActionConverterInstallAttribute>()
+            .Any(a => a.DataTypes.Contains(dataType) && a.FromFormat == fromFormat && a.ToFormat == toFormat);
     }
 
     [Fact]

@@ -55,7 +55,7 @@ namespace NoahActionConverters.RemHit
         public XDocument CreateEmptyXmlDocument(string defaultNamespace, short version, bool validatedByNoah, short convertedFromDataStandard)
         {
             XNamespace ns = defaultNamespace;
-            var vdoc = new XDocument(new XDeclaration("1.0", "UTF-8", null), new XElement("Root", new XAttribute("DefaultNamespace", defaultNamespace), new XAttribute("Version", version), new XAttribute("ValidatedByNoah", validatedByNoah), new XAttribute("ConvertedFromDataStandard", convertedFromDataStandard), new XAttribute(XNamespace.Xmlns + "ns", "http://www.privevex.com")));
+            var vdoc = new XDocument(new XDeclaration("1.0", "UTF-8", null), new XElement("Root", new XAttribute("xmlns", defaultNamespace), new XAttribute("Version", version), new XAttribute("ValidatedByNoah", validatedByNoah), new XAttribute("ConvertedFromDataStandard", convertedFromDataStandard), new XAttribute(XNamespace.Xmlns + "ns", "http://www.privevex.com")));
             if (vdoc.Root != null)
             {
                 // The root is first created without a namespace and then renamed into the default
@@ -434,25 +434,20 @@ namespace NoahActionConverters.RemHit
         {
             foreach (var aidedPoint in pointElementsToMove)
             {
-                var aidedFrequency = aidedPoint.Element(ns500 + "Frequency")?.Value;
+                var aidedFrequency = aidedPoint.Descendants(ns500 + "Frequency").FirstOrDefault()?.Value;
                 // Points at 1000 or 2000, or with no frequency, are never carried over.
                 // Frequencies are compared as exact strings, so "1000.0" is kept.
                 if (string.IsNullOrEmpty(aidedFrequency) || aidedFrequency.Equals("2000") || aidedFrequency.Equals("1000")) continue;
 
                 var convertedAidedPoint = new XElement(ns502 + targetElementName);
-                // Only direct children are examined, and each is written as a flat element holding
+                // Without a name list every direct child is moved; with one, each named path below the
+                // point, such as "Results/UnaidedInDbSpl". Each is written as a flat element holding
                 // its text value.
-                foreach (var pointChildElements in aidedPoint.Elements())
+                var elementsToMove = elementNamesToMove == null
+                    ? aidedPoint.Elements()
+                    : elementNamesToMove.Select(path => path.Split('/').Aggregate(aidedPoint, (parent, name) => parent?.Element(ns500 + name))).Where(e => e != null);
+                foreach (var pointChildElements in elementsToMove)
                 {
-                    if (elementNamesToMove == null)
-                    {
-                        convertedAidedPoint.Add(new XElement(ns502 + pointChildElements.Name.LocalName, pointChildElements.Value));
-                        continue;
-                    }
-                    // Names are compared against each child's local name only.
-                    if (!elementNamesToMove.Contains(pointChildElements.Name.LocalName))
-                        continue;
-
                     convertedAidedPoint.Add(new XElement(ns502 + pointChildElements.Name.LocalName, pointChildElements.Value));
                 }
 

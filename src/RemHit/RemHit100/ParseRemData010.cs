@@ -279,9 +279,7 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit100
       {
         bool idata = false;
         stream.Begin();
-        // Occlusion slots are also written as READ, the same name as REAR. On reading, both loops
-        // below select every READ node.
-        stream.WriteStartElement("READ");
+        stream.WriteStartElement("OCCLUSION");
         if (Occlusion[cnt].Encode(stream))
         {
           idata = true;
@@ -351,7 +349,6 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit100
           }
         }
 
-        // Selects every READ node, so this also picks up the nodes written for Occlusion.
         nl = n.SelectNodes("READ", nsmgr);
         if (nl != null)
         {
@@ -382,8 +379,7 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit100
           }
         }
 
-        // The same READ query as for REAR, so these slots are filled from the same node list.
-        nl = n.SelectNodes("READ", nsmgr);
+        nl = n.SelectNodes("OCCLUSION", nsmgr);
         if (nl != null)
         {
           int cnt = 0;

@@ -89,9 +89,7 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit100 {
       Output1Harm = NoahXmlReader.getShortElement(n, "Output1Harm", nsmgr, 0, 10);
       Output2Harm = NoahXmlReader.getShortElement(n, "Output2Harm", nsmgr, 0, 10);
       Output3Harm = NoahXmlReader.getShortElement(n, "Output3Harm", nsmgr, 0, 10);
-      // The element written is ThDPct, but the one read is THDPct. XML element names are
-      // case-sensitive, so a value written here reads back as the default 0.
-      THDPct = NoahXmlReader.getShortElement(n, "THDPct", nsmgr, 0, 100);
+      THDPct = NoahXmlReader.getShortElement(n, "ThDPct", nsmgr, 0, 100);
     }
   }
 	

@@ -187,12 +187,13 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit200 {
       if (n == null) { return; }
 
       Freq = NoahXmlReader.getShortElement(n, "Freq", nsmgr, -32767);
+      // The unset marker is written raw as -32767 and is read back unscaled.
       #region Input
-      Input = NoahXmlReader.getShortElement(n, "Input", nsmgr, -32767, 10);
+      Input = NoahXmlReader.getElementData(n, "Input", nsmgr) == "-32767" ? (short)-32767 : NoahXmlReader.getShortElement(n, "Input", nsmgr, -32767, 10);
       #endregion
 
       #region Output
-      Output = NoahXmlReader.getShortElement(n, "Output", nsmgr, -32767, 10);
+      Output = NoahXmlReader.getElementData(n, "Output", nsmgr) == "-32767" ? (short)-32767 : NoahXmlReader.getShortElement(n, "Output", nsmgr, -32767, 10);
       #endregion
     }
 

@@ -128,8 +128,7 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit200
       if (n == null)
         return;
 
-      // Reads REFMEAS_COND, while Encode writes BATT_MEAS_COND.
-      MeasCond.Decode(n.SelectSingleNode("REFMEAS_COND", nsmgr), nsmgr);
+      MeasCond.Decode(n.SelectSingleNode("BATT_MEAS_COND", nsmgr), nsmgr);
 
       XmlNodeList nl = n.SelectNodes("BATT_MEAS_POINT", nsmgr);
       if (nl != null)
@@ -239,9 +238,7 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit200
       bool data = false;
       stream.Begin();
 
-      // The points are nested in an inner ATT_REL_CURVE element, but Decode selects ATT_REL_POINT
-      // children directly under the node it is given.
-      stream.WriteStartElement("ATT_REL_CURVE");
+      // Each point is written in its own ATT_REL_POINT element, the children Decode selects.
       for (int cnt = 0; cnt < Curve.Length; cnt++)
       {
         // The curve ends at the first unassigned Output. Decode(XmlNode) sets the slot after the
@@ -249,10 +246,11 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit200
         if (Curve[cnt].Output == Definitions.notassignedS)
           break;
 
+        stream.WriteStartElement("ATT_REL_POINT");
         if (Curve[cnt].Encode(stream))
           data = true;
+        stream.WriteEndElement();
       }
-      stream.WriteEndElement();
 
       // These three values are passed the flag true, unlike FREQUENCY, which is passed false.
       stream.WriteElementString("MEAS_RESULT", (int)Result, true);
