@@ -49,25 +49,17 @@ public class RemHitTests
     [Theory]
     [InlineData(3, 100)]
     [InlineData(4, 200)]
-    public void RemRecordComesBackFrom500(short dataType, short format)
-    {
-        var record = Record(27401, RemValues);
-
-        var back = Convert(dataType, 500, format, Convert(dataType, format, 500, record));
-        Assert.Equal(27401, back.Length);
-        AssertValues(RemValues, back);
-    }
-
-    [Theory]
     [InlineData(5, 100)]
     [InlineData(6, 200)]
-    public void HitRecordComesBackFrom500(short dataType, short format)
+    public void RecordComesBackFrom500(short dataType, short format)
     {
-        var record = Record(26368, HitValues);
+        var rem = dataType <= 4;
+        var values = rem ? RemValues : HitValues;
+        var record = Record(rem ? 27401 : 26368, values);
 
         var back = Convert(dataType, 500, format, Convert(dataType, format, 500, record));
-        Assert.Equal(26368, back.Length);
-        AssertValues(HitValues, back);
+        Assert.Equal(record.Length, back.Length);
+        AssertValues(values, back);
     }
 
     [Fact]
