@@ -7,10 +7,12 @@ namespace Privevex.Noah.ActionConverters
 {
 	public static class Utils
 	{
-		// root, namespace prefix and URI, and source-format attribute of the impedance 500 document
+		// root, namespace prefix and namespace, and source-format attribute of the impedance 500
+		// document. Its elements are written in no namespace, so the prefix that the reader's paths
+		// use is bound to none.
 		public const string NOAH_DOCNAME_IMPEDANCE_DEFAULT = "Impedance";
 		public const string NOAH_DOCNS_DEFAULT = "ns";
-		public const string NOAH_DOCNSSCHEMA_DEFAULT = "http://www.privevex.com/impedance";
+		public const string NOAH_DOCNSSCHEMA_DEFAULT = "";
 		public const string NOAH_PUBLICFORMAT_V500RAWFORMATATTRIBUTE = "convertedFromDataStandard";
 
 		public static bool IsOfDataFormat(Int16 datatype, Int16 dt)

@@ -64,7 +64,8 @@ namespace Privevex.Noah.ActionConverters.Impedance
 
             /// <summary>
             /// This is the inverse of ConvertFrom100 and truncates toward zero. For example, 1.257
-            /// in cm³ gives 125.
+            /// in cm³ gives 125. The product is first rounded to 4 decimals, so that 0.7, which a
+            /// float holds as 0.69999999, gives 70 rather than 69.
             /// </summary>
             internal static int ConvertTo100(TUnit unit, double val)
             {
@@ -74,11 +75,11 @@ namespace Privevex.Noah.ActionConverters.Impedance
                     case TUnit.MilliLiter:
                     case TUnit.MilliMho:
                         {
-                            return (int)(val * 1E2);
+                            return (int)Math.Round(val * 1E2, 4);
                         }
                     case TUnit.Degree:
                         {
-                            return (int)(val * 10);
+                            return (int)Math.Round(val * 10, 4);
                         }
                     case TUnit.DekaPascal:
                         {

@@ -799,7 +799,7 @@ namespace NoahActionConverters.Impedance
                     new XElement(
                         "Gradient",
                         new XElement("ComplianceCurve",
-                            new XElement("CompOfMinimumGradient", tvPressureOfMinimumGradient)))));
+                            new XElement("CompOfMinimumGradient", compOfMinimumGradient)))));
 
             gradientElement.Add(convert
                 ? new XElement(new XElement("GradientComplianceUnitYAxis",
