@@ -29,9 +29,9 @@ public class ConvertActionTests
     [Fact]
     public void FitRecordGoesTo500AndBack()
     {
-        var record = new byte[20];
+        var record = new byte[21];
         Encoding.ASCII.GetBytes("20230415").CopyTo(record, 0);
-        record[12] = 7;
+        record[20] = 7;
 
         var xml = Convert(131, 100, 500, record);
         Assert.Contains("2023-04-15", Encoding.UTF8.GetString(xml));

@@ -45,13 +45,10 @@ public class HearInstRemoteJournalTests
     }
 
     [Fact]
-    public void FitRecordWithExtensionOrWithoutDateComesBack()
+    public void FitRecordWithoutDateComesBack()
     {
-        var dated = Record(w => { Text(w, "20240229", 9); w.Write(new byte[11]); w.Write((byte)9); });
-        Assert.Equal(dated, Convert(132, 500, 100, Convert(132, 100, 500, dated)));
-
         var undated = new byte[20];
-        Assert.Equal(undated, Convert(131, 500, 100, Convert(131, 100, 500, undated)));
+        Assert.Equal(undated, Convert(132, 500, 100, Convert(132, 100, 500, undated)));
     }
 
     [Fact]

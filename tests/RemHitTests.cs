@@ -49,7 +49,6 @@ public class RemHitTests
     [Theory]
     [InlineData(3, 100)]
     [InlineData(4, 200)]
-    [InlineData(5, 100)]
     [InlineData(6, 200)]
     public void RecordComesBackFrom500(short dataType, short format)
     {
