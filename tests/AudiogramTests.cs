@@ -100,7 +100,7 @@ public class AudiogramTests
         var xml = "<Audiogram xmlns=\"urn:example:audiogram:5.0\" version=\"5.0\" type=\"old\">"
             + "<SingleFrequencyMeasurement><Frequency>1000</Frequency></SingleFrequencyMeasurement></Audiogram>";
 
-        var doc = XDocument.Parse(Encoding.UTF8.GetString(Convert(1, 500, 502, Encoding.UTF8.GetBytes(xml))));
+        var doc = Run(1, 500, 502, xml);
         XNamespace ns = NoahDataInterfaces.ActionConverters.VersionStrings.v_5_0_2;
         Assert.Equal(ns + "Audiogram", doc.Root.Name);
         Assert.Equal("5.0.2", doc.Root.Attribute("version").Value);
@@ -116,7 +116,7 @@ public class AudiogramTests
             + "<AdditionalMaskingLevel>30</AdditionalMaskingLevel><AdditionalMaskingPointStatus>Masked</AdditionalMaskingPointStatus>"
             + "</AdditionalMaskingPoint></PhonatoryTesting></Audiogram>";
 
-        var doc = XDocument.Parse(Encoding.UTF8.GetString(Convert(1, 502, 500, Encoding.UTF8.GetBytes(xml))));
+        var doc = Run(1, 502, 500, xml);
         var test = doc.Root.Elements().Single();
         Assert.Equal(new[] { "Frequency:1000", "StimulusLevel:45", "MaskingFrequency:1000", "SpecifiedMaskingLevelSet:30", "StatusElementA:Masked" },
             test.Elements().Select(e => e.Name.LocalName + ":" + e.Value));

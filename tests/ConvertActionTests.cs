@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Xml.Linq;
 using NoahDataInterfaces;
 using Privevex.Noah.ActionConverters;
 using Xunit;
@@ -12,6 +13,11 @@ public class ConvertActionTests
     {
         IConvert converter = new ConvertAction();
         return converter.ConvertData(dataType, fromFormat, toFormat, data);
+    }
+
+    internal static XDocument Run(short dataType, short fromFormat, short toFormat, string xml)
+    {
+        return XDocument.Parse(Encoding.UTF8.GetString(Convert(dataType, fromFormat, toFormat, Encoding.UTF8.GetBytes(xml))));
     }
 
     internal static bool Registered(short dataType, short fromFormat, short toFormat)

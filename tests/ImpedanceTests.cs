@@ -43,11 +43,6 @@ public class ImpedanceTests
         Assert.Equal(Values, Values.Select(v => (v.offset, BitConverter.ToInt16(back, v.offset))).ToArray());
     }
 
-    private static XDocument Run(short dataType, short fromFormat, short toFormat, string xml)
-    {
-        return XDocument.Parse(Encoding.UTF8.GetString(Convert(dataType, fromFormat, toFormat, Encoding.UTF8.GetBytes(xml))));
-    }
-
     private static string[] Texts(XDocument doc, string name)
     {
         return doc.Descendants().Where(e => e.Name.LocalName == name).Select(e => e.Value).ToArray();

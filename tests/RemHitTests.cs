@@ -81,7 +81,7 @@ public class RemHitTests
             + "</UnaidedResponse></FitCollection></FitFormat>";
 
         Assert.True(Registered(3, 500, 502) && Registered(4, 500, 502));
-        var doc = XDocument.Parse(Encoding.UTF8.GetString(Convert(3, 500, 502, Encoding.UTF8.GetBytes(xml))));
+        var doc = Run(3, 500, 502, xml);
         var ns = doc.Root.GetDefaultNamespace();
         var unaided = doc.Root.Element(ns + "FitCollection").Element(ns + "UncappedUnaided");
         Assert.Equal("OpenEarCatalogMeasurement", unaided.Element(ns + "MeasurementConditions").Element(ns + "MeasurementIdentification").Value);
@@ -99,7 +99,7 @@ public class RemHitTests
             + "<Results><AidedInDbSpl>85</AidedInDbSpl></Results></AidedPoint></AidedMeasurementResult></RealEarMeasurementResult></RealEarAidedResult></Rem>";
 
         Assert.True(Registered(3, 502, 500) && Registered(4, 502, 500));
-        var doc = XDocument.Parse(Encoding.UTF8.GetString(Convert(4, 502, 500, Encoding.UTF8.GetBytes(xml))));
+        var doc = Run(4, 502, 500, xml);
         var ns = doc.Root.GetDefaultNamespace();
         Assert.NotEqual(XNamespace.None, ns);
         var rows = doc.Root.Element(ns + "TargetList").Elements(ns + "MeasurementResult").Select(r => r.Elements().Single()).ToList();
