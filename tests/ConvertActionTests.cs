@@ -20,6 +20,21 @@ public class ConvertActionTests
         return XDocument.Parse(Encoding.UTF8.GetString(Convert(dataType, fromFormat, toFormat, Encoding.UTF8.GetBytes(xml))));
     }
 
+    /// <summary>
+    /// A binary record of the given length holding each value at its offset, zero elsewhere.
+    /// </summary>
+    internal static byte[] Record(int length, (int offset, short value)[] values)
+    {
+        var record = new byte[length];
+        foreach (var (offset, value) in values) BitConverter.GetBytes(value).CopyTo(record, offset);
+        return record;
+    }
+
+    internal static void AssertValues((int offset, short value)[] values, byte[] record)
+    {
+        Assert.Equal(values, values.Select(v => (v.offset, BitConverter.ToInt16(record, v.offset))).ToArray());
+    }
+
     internal static bool Registered(short dataType, short fromFormat, short toFormat)
     {
         return typeof(ConvertAction).GetCustomAttributes<NoahActionConverterInstallAttribute>()

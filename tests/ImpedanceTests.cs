@@ -26,11 +26,9 @@ public class ImpedanceTests
         (Perforated + 800, 300), (Perforated + 806, 250),
     };
 
-    internal static byte[] Record()
+    private static byte[] Record()
     {
-        var record = new byte[22694];
-        foreach (var (offset, value) in Values) BitConverter.GetBytes(value).CopyTo(record, offset);
-        return record;
+        return ConvertActionTests.Record(22694, Values);
     }
 
     [Theory]
@@ -40,7 +38,7 @@ public class ImpedanceTests
     {
         var back = Convert(dataType, 500, 100, Convert(dataType, 100, 500, Record()));
 
-        Assert.Equal(Values, Values.Select(v => (v.offset, BitConverter.ToInt16(back, v.offset))).ToArray());
+        AssertValues(Values, back);
     }
 
     private static string[] Texts(XDocument doc, string name)

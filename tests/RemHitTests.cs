@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
@@ -33,18 +32,6 @@ public class RemHitTests
         (Battery + 4, 1), (Battery + 16, 1400), (Battery + 24, 14), (Battery + 26, 1000), (Battery + 28, 120), (Battery + 30, Unset),
         (AttackRelease + 24, 17), (AttackRelease + 26, 50), (AttackRelease + 28, 853), (AttackRelease + 30, 860), (AttackRelease + 32, Unset),
     };
-
-    private static byte[] Record(int length, (int offset, short value)[] values)
-    {
-        var record = new byte[length];
-        foreach (var (offset, value) in values) BitConverter.GetBytes(value).CopyTo(record, offset);
-        return record;
-    }
-
-    private static void AssertValues((int offset, short value)[] values, byte[] record)
-    {
-        Assert.Equal(values, values.Select(v => (v.offset, BitConverter.ToInt16(record, v.offset))).ToArray());
-    }
 
     [Theory]
     [InlineData(3, 100)]
