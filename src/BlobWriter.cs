@@ -12,17 +12,17 @@ namespace Privevex.Noah.ActionConverters
         public BlobWriter(Stream s) : base(s) { }
 
         /// <summary>
-        /// Pads with zero bytes up to count, counted in characters. A string longer than count is
-        /// written in full, and multibyte characters can make the field longer than count bytes.
+        /// Pads with zero bytes up to count, counted in encoded bytes. A string longer than count
+        /// bytes is cut, so the field always takes count bytes.
         /// </summary>
         public void WriteStringBytes(string s, int count)
         {
             int written = 0;
             if (s != null)
             {
-                written = s.Length;
                 var bytes = Encoding.Default.GetBytes(s);
-                Write(bytes);
+                written = Math.Min(bytes.Length, count);
+                Write(bytes, 0, written);
             }
             while (written < count)
             {

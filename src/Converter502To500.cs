@@ -135,7 +135,7 @@ namespace Privevex.Noah.ActionConverters
 			// SingleOrDefault throws if the parent holds more than one StimulusLevel, and the same
 			// holds for each later lookup done with it.
 			var stimulusLevel = xElements.SingleOrDefault(x => x.Name.LocalName == "StimulusLevel");
-			if (stimulusLevel != null)
+			if (stimulusLevel != null && additionalMaskingPoint.AdditionalStimulusLevel != null)
 			{
 				stimulusLevel.SetValue(additionalMaskingPoint.AdditionalStimulusLevel);
 			}

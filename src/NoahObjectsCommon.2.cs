@@ -38,16 +38,15 @@ namespace Privevex.Noah.ActionConverters
          _timeDifferential = br.ReadStringWCharsWithLen(7, false);
          if (!string.IsNullOrWhiteSpace(istr))
          {
-            // When the date text already ends in an offset such as "-05:00", the stored
+            // When the date text does not already end in an offset such as "-05:00", the stored
             // differential is appended so the combined text parses with a known UTC offset.
-            if(Regex.IsMatch(istr, "-\\d{2}\\:\\d{2}$"))//search for localtime string with time differential appended
+            if(!Regex.IsMatch(istr, "[+-]\\d{2}\\:\\d{2}$"))//search for localtime string without time differential appended
             {
                //add the timedifferential string to make it parse-able with a known utc time differential
                istr += _timeDifferential;
             }
-            // RoundtripKind keeps the parsed kind or offset instead of converting to local time. A
-            // failed parse leaves DateAndTime as DateTime.MinValue, which Encode treats as "no
-            // date".
+            // RoundtripKind turns a text with an offset into local time. A failed parse leaves
+            // DateAndTime as DateTime.MinValue, which Encode treats as "no date".
             DateTime.TryParse(istr, null, DateTimeStyles.RoundtripKind, out _DateAndTime);
          }
       }
@@ -162,8 +161,10 @@ namespace Privevex.Noah.ActionConverters
          // Begin/EndBegin wraps the calibration date so its element is kept only when the date
          // actually wrote something.
          stream.Begin();
+         stream.WriteStartElement("DateOfLastCalibration");
          bool DateTimeDLCwrote = _DateOfLastCalibration.Encode(stream);
          if (DateTimeDLCwrote) { wrote = true; }
+         stream.WriteEndElement();
          stream.EndBegin(DateTimeDLCwrote);
          if (!string.IsNullOrWhiteSpace(_TestMethod))
          {
@@ -185,8 +186,8 @@ namespace Privevex.Noah.ActionConverters
          _SerialNo = NoahXmlReader.getElementData(srcnode, "SerialNo", nsmgr);
          // The calibration date is decoded only if its element exists, so an absent element leaves
          // the current date untouched.
-         if (srcnode.SelectSingleNode("DateAndTime", nsmgr) != null)
-            _DateOfLastCalibration.Decode(srcnode, nsmgr);
+         if (srcnode.SelectSingleNode("DateOfLastCalibration", nsmgr) != null)
+            _DateOfLastCalibration.Decode(srcnode.SelectSingleNode("DateOfLastCalibration", nsmgr), nsmgr);
          _TestMethod = NoahXmlReader.getElementData(srcnode, "TestMethod", nsmgr);
          _TestReliability = NoahXmlReader.getElementData(srcnode, "TestReliability", nsmgr);
       }
@@ -469,12 +470,11 @@ namespace Privevex.Noah.ActionConverters
       //NoahCollection.IndexOf() internally uses CompareTo() function for sorting array
       public int CompareTo(TTonePoint other)
       {
-         // Points compare equal only by Freq1; any other pair yields -1 when the other point is
-         // the -32767 marker and 1 otherwise, so this gives equality for lookup rather than a
-         // consistent sort order.
+         // Points compare equal only by Freq1; a point with the -32767 marker sorts last, and
+         // otherwise the lower frequency comes first.
          if (other._Freq1 == _Freq1) return 0;
          if (other._Freq1 == -32767) return -1; // checking if tp.Freq1 == cMAXDB
-         return 1;
+         return _Freq1 == -32767 ? 1 : _Freq1.CompareTo(other._Freq1);
       }
    }
 

@@ -173,8 +173,8 @@ namespace Privevex.Noah.ActionConverters
         }
 
         /// <summary>
-        /// Compares on Freq1 only; a missing frequency on other puts this point first, and equal
-        /// frequencies return 0.
+        /// Compares on Freq1 only; a missing frequency on other puts this point first, equal
+        /// frequencies return 0, and otherwise the lower frequency comes first.
         /// </summary>
         public int CompareTo(TDLFPoint other)
         {
@@ -182,7 +182,7 @@ namespace Privevex.Noah.ActionConverters
                 return 0;
             if (other._Freq1 == -32767)
                 return -1;
-            return 1;
+            return _Freq1 == -32767 ? 1 : _Freq1.CompareTo(other._Freq1);
         }
     }
 

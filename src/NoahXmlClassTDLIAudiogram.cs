@@ -181,8 +181,8 @@ namespace Privevex.Noah.ActionConverters
         }
 
         /// <summary>
-        /// Orders by Freq1 only: equal frequencies compare as 0, and a missing frequency on other
-        /// sorts this point first.
+        /// Orders by Freq1 only: equal frequencies compare as 0, a missing frequency on other
+        /// sorts this point first, and otherwise the lower frequency comes first.
         /// </summary>
         public int CompareTo(TDLIPoint other)
         {
@@ -190,7 +190,7 @@ namespace Privevex.Noah.ActionConverters
                 return 0;
             if (other._Freq1 == -32767)
                 return -1;
-            return 1;
+            return _Freq1 == -32767 ? 1 : _Freq1.CompareTo(other._Freq1);
         }
     }
 

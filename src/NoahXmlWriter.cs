@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.IO;
 using System.Collections.Generic;
 using System.Globalization;
@@ -179,7 +180,7 @@ namespace Privevex.Noah.ActionConverters
 
         private string InvalidCharComment(string element,string outputError)
         {
-            return " Invalid character(s) for element '" + element +"' decimal(s): " + outputError + " (replaced with nothing)" ;
+            return " Invalid character(s) for element '" + element +"' decimal(s): " + Regex.Replace(outputError, "-(?=-)", "- ") + " (replaced with nothing)" ;
         }
 
         #region Writers
@@ -212,8 +213,8 @@ namespace Privevex.Noah.ActionConverters
             {
                 formats = new[] {
                 "yyyy-MM-ddTHH:mm:ss", 
-                "yyyyMMddHHmmss",
                 "yyyyMMdd",
+                "yyyyMMddHHmmss",
                 "yyyy-MM-dd"
                 };
             }
@@ -224,12 +225,12 @@ namespace Privevex.Noah.ActionConverters
                 if (bIncludeTime)
                 {
                     // Only the first two formats are used: index 0 with time and index 1 without,
-                    // and AsNoah3 changes index 1 to "yyyyMMddHHmmss".
-                    this.WriteAttributeString(attributename, value.ToString(formats[0]));
+                    // and AsNoah3 changes index 1 to "yyyyMMdd".
+                    this.WriteAttributeString(attributename, value.ToString(formats[0], CultureInfo.InvariantCulture));
                 }
                 else
                 {
-                    this.WriteAttributeString(attributename, value.ToString(formats[1]));
+                    this.WriteAttributeString(attributename, value.ToString(formats[1], CultureInfo.InvariantCulture));
                 }
             }
 
@@ -292,11 +293,11 @@ namespace Privevex.Noah.ActionConverters
 
                 if (bIncludeTime)
                 {
-                    WriteElementString(elementname, value.ToString(formats[0]));
+                    WriteElementString(elementname, value.ToString(formats[0], CultureInfo.InvariantCulture));
                 }
                 else
                 {
-                    WriteElementString(elementname, value.ToString(formats[1]));
+                    WriteElementString(elementname, value.ToString(formats[1], CultureInfo.InvariantCulture));
                 }
             }
             else
@@ -400,13 +401,16 @@ namespace Privevex.Noah.ActionConverters
 
             StringBuilder sbOutput = new StringBuilder();
             StringBuilder sbOutput2 = new StringBuilder();
-            foreach (char ch in Xml)
+            for (int i = 0; i < Xml.Length; i++)
             {
-                // Keeps only characters allowed in XML 1.0: tab, line feed, carriage return and
-                // the ranges 0x20 to 0xD7FF and 0xE000 to 0xFFFD.
+                char ch = Xml[i];
+                // Keeps only characters allowed in XML 1.0: tab, line feed, carriage return, the
+                // ranges 0x20 to 0xD7FF and 0xE000 to 0xFFFD, and both halves of a surrogate pair.
                 if ((ch >= 0x0020 && ch <= 0xD7FF)
                     ||
                     (ch >= 0xE000 && ch <= 0xFFFD)
+                    ||
+                    char.IsSurrogatePair(Xml, i) || (i > 0 && char.IsSurrogatePair(Xml, i - 1))
                     ||
                     ch == 0x0009
                     ||

@@ -187,7 +187,7 @@ namespace Privevex.Noah.ActionConverters
 
         /// <summary>
         /// Orders by Freq1 only, with the same rules as the SISI point: equal is 0, an undefined
-        /// other sorts after, and every other case returns 1.
+        /// other sorts after, and otherwise the lower frequency comes first.
         /// </summary>
         public int CompareTo(TDecayPoint other)
         {
@@ -196,7 +196,7 @@ namespace Privevex.Noah.ActionConverters
             else if (other._Freq1 == -32767)
                 return -1;
             else
-                return 1;
+                return _Freq1 == -32767 ? 1 : _Freq1.CompareTo(other._Freq1);
         }
     }
 }

@@ -197,7 +197,7 @@ namespace Privevex.Noah.ActionConverters
 
         /// <summary>
         /// Compares on Freq1 only: equal frequencies give 0, an undefined other point sorts after
-        /// this one, and any other difference returns 1 without ordering by value.
+        /// this one, and otherwise the lower frequency comes first.
         /// </summary>
         public int CompareTo(TSiSiPoint other)
         {
@@ -206,7 +206,7 @@ namespace Privevex.Noah.ActionConverters
             else if (other._Freq1 == -32767)
                 return -1;
             else
-                return 1;
+                return _Freq1 == -32767 ? 1 : _Freq1.CompareTo(other._Freq1);
         }
     }
 }

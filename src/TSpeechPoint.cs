@@ -142,8 +142,8 @@ namespace Privevex.Noah.ActionConverters
         #region IComparable<TSpeechPoint> Members
 
         /// <summary>
-        /// Compares on Intensity1 only; it gives equality and an undefined-last rule but no
-        /// ascending order, since every other difference returns 1.
+        /// Compares on Intensity1 only: equal is 0, an undefined intensity sorts last, and
+        /// otherwise the lower intensity comes first.
         /// </summary>
         public int CompareTo(TSpeechPoint other)
         {
@@ -152,7 +152,7 @@ namespace Privevex.Noah.ActionConverters
             else if (other._Intensity1 == -32767)
                 return -1;
             else
-                return 1;
+                return _Intensity1 == -32767 ? 1 : _Intensity1.CompareTo(other._Intensity1);
         }
 
         #endregion

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
@@ -72,8 +73,9 @@ public class AudiogramTests
     {
         var record200 = Session(record, 200).Serialize(200);
         var xml = Convert(1, 200, 500, record200);
-        XDocument.Parse(Encoding.UTF8.GetString(xml));
+        var doc = XDocument.Parse(Encoding.UTF8.GetString(xml));
         Assert.Equal(record200, Convert(1, 500, 200, xml));
+        if (record.EndsWith("Notes")) Assert.Single(doc.Root.Element(record).Element("DateOfLastCalibration").Elements("DateAndTime"));
 
         if (!record.EndsWith("Notes") && record != "ToneAvgCalcValues")
         {
@@ -120,6 +122,44 @@ public class AudiogramTests
         var test = doc.Root.Elements().Single();
         Assert.Equal(new[] { "Frequency:1000", "StimulusLevel:45", "MaskingFrequency:1000", "SpecifiedMaskingLevelSet:30", "StatusElementA:Masked" },
             test.Elements().Select(e => e.Name.LocalName + ":" + e.Value));
+
+        var withoutLevel = xml.Replace("<AdditionalStimulusLevel>45</AdditionalStimulusLevel>", "");
+        Assert.Equal("40", Run(1, 502, 500, withoutLevel).Descendants().Single(e => e.Name.LocalName == "StimulusLevel").Value);
+    }
+
+    [Fact]
+    public void NotesKeepTextOutsideTheBasicPlaneAndDatesWithAnOffset()
+    {
+        var session = TAudioSession200.Create();
+        session.ToneNotes.MakeModel = "Probe \U0001F442";
+        var record200 = session.Serialize(200);
+        Assert.Equal(record200, Convert(1, 500, 200, Convert(1, 200, 500, record200)));
+
+        var field = new MemoryStream();
+        using (var writer = new BlobWriter(field))
+        {
+            writer.WriteStringWCharsWithLen("2024-05-06T07:08:09-05:00", 25);
+            writer.WriteStringWCharsWithLen("-05:00", 7);
+        }
+        var date = new TNOAHDateAndTime();
+        date.Decode(new BlobReader(new MemoryStream(field.ToArray())));
+        Assert.Equal(new DateTimeOffset(2024, 5, 6, 7, 8, 9, TimeSpan.FromHours(-5)).LocalDateTime, date.DateAndTime);
+    }
+
+    private static short[] Sorted<T>(Func<short, T> point, Func<T, short> frequency, Comparison<T> compare)
+    {
+        var points = new short[] { 2000, -32767, 500, 1000 }.Select(point).ToList();
+        points.Sort(compare);
+        return points.Select(frequency).ToArray();
+    }
+
+    [Fact]
+    public void PointsSortByFrequencyWithUnsetLast()
+    {
+        var expected = new short[] { 500, 1000, 2000, -32767 };
+        Assert.Equal(expected, Sorted(f => new TDLFPoint { Freq1 = f }, p => p.Freq1, (a, b) => a.CompareTo(b)));
+        Assert.Equal(expected, Sorted(f => new TDLIPoint { Freq1 = f }, p => p.Freq1, (a, b) => a.CompareTo(b)));
+        Assert.Equal(expected, Sorted(f => new TDecayPoint { Freq1 = f }, p => p.Freq1, (a, b) => a.CompareTo(b)));
     }
 
     [Fact]

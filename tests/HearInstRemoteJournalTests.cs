@@ -8,7 +8,7 @@ public class HearInstRemoteJournalTests
     private static void Text(BinaryWriter w, string s, int width)
     {
         var bytes = new byte[width];
-        Encoding.ASCII.GetBytes(s).CopyTo(bytes, 0);
+        Encoding.UTF8.GetBytes(s).CopyTo(bytes, 0);
         w.Write(bytes);
     }
 
@@ -54,7 +54,7 @@ public class HearInstRemoteJournalTests
     [Fact]
     public void RemoteControlKeepsItsBatteryType()
     {
-        var record = Record(w => { Text(w, "RC 2", 41); Text(w, "SN-77", 21); w.Write((short)7); w.Write(new byte[11]); });
+        var record = Record(w => { Text(w, "RC Hörer 2", 41); Text(w, "SN-77", 21); w.Write((short)7); w.Write(new byte[11]); });
 
         Assert.Equal(record, Convert(133, 500, 100, Convert(133, 100, 500, record)));
     }

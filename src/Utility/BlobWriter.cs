@@ -22,15 +22,15 @@ namespace Privevex.Noah.ActionConverters.Utility
         /// <param name="count"></param>
         public void WriteStringBytes(string s, int count)
         {
-            // Padding is counted from the character count of s, not the encoded byte count. With
-            // count 10 and "abc", three text bytes are followed by seven zero bytes. A string
-            // longer than count is written in full.
+            // Padding is counted from the encoded byte count of s. With count 10 and "abc", three
+            // text bytes are followed by seven zero bytes. A string longer than count is cut to
+            // count bytes.
             var i = 0;
             if (s != null)
             {
-                i = s.Length;
                 var b = Encoding.Default.GetBytes(s);
-                base.Write(b);
+                i = Math.Min(b.Length, count);
+                base.Write(b, 0, i);
             }
 
             // A null string writes count zero bytes.
@@ -96,7 +96,7 @@ namespace Privevex.Noah.ActionConverters.Utility
                 // The prefix is the character count as an unsigned 16-bit value. It comes before
                 // the padded characters, so the field takes 2 + 2*count bytes when s is not longer
                 // than count.
-                var i = (ushort)(s.Length );
+                var i = (ushort)((s ?? "").Length );
                 base.Write(i);
                 WriteStringWChars(s, count);
             }

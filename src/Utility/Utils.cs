@@ -49,7 +49,7 @@ namespace Privevex.Noah.ActionConverters.Utility
         /// </summary>
         public static TEnum TryParseEnumWithDefault<TEnum>(this short enumValue, TEnum defVal, ref List<string> errors, short? defaultValueIfError = null)
         {
-            if (Enum.IsDefined(typeof(TEnum), enumValue))
+            if (Enum.IsDefined(typeof(TEnum), Enum.ToObject(typeof(TEnum), enumValue)))
             {
                 return (TEnum)Enum.ToObject(typeof(TEnum), enumValue);
             }

@@ -13,9 +13,8 @@ namespace Privevex.Noah.ActionConverters.Utility
     public class NoahXmlReader
     {
         /// <summary>
-        /// This culture is fixed so that parsing does not depend on the machine's culture. In de-DE
-        /// the comma is the decimal separator and the dot is a group separator, so getShortElement
-        /// reads "1,5" as 1.5 but "1.5" as 15.
+        /// This culture is fixed so that date parsing does not depend on the machine's culture.
+        /// Numbers are read with the invariant culture, as the writer writes them.
         /// </summary>
         private static readonly CultureInfo MyCultureInfo = new CultureInfo("de-DE");
 
@@ -385,7 +384,7 @@ namespace Privevex.Noah.ActionConverters.Utility
                     var trimChars = new[] { ' ', '\n', '\r' };
                     value = value.Trim(trimChars);
                     if (value.Length > 0)
-                        retvalue = (short)(double.Parse(value, MyCultureInfo) * Mulfactor);
+                        retvalue = (short)(double.Parse(value, CultureInfo.InvariantCulture) * Mulfactor);
                 }
             }
             catch (Exception e)
@@ -411,7 +410,7 @@ namespace Privevex.Noah.ActionConverters.Utility
                     var trimChars = new[] { ' ', '\n', '\r' };
                     value = value.Trim(trimChars);
                     if (value.Length > 0)
-                        retvalue = (ushort)(double.Parse(value, MyCultureInfo) * Mulfactor);
+                        retvalue = (ushort)(double.Parse(value, CultureInfo.InvariantCulture) * Mulfactor);
                 }
             }
             catch (Exception e)
@@ -870,12 +869,14 @@ namespace Privevex.Noah.ActionConverters.Utility
             if (Xml == null)
                 return null;
             var res = new StringBuilder();
-            foreach (char k in Xml)
+            for (int i = 0; i < Xml.Length; i++)
             {
-                // These are the character ranges XML 1.0 allows. Each surrogate half falls outside
-                // them, so a character above U+FFFF becomes "??".
+                char k = Xml[i];
+                // These are the character ranges XML 1.0 allows, and both halves of a surrogate
+                // pair, so a character above U+FFFF is kept.
                 if ((k >= 0x0020 && k <= 0xD7FF) ||
                     (k >= 0xE000 && k <= 0xFFFD) ||
+                    char.IsSurrogatePair(Xml, i) || (i > 0 && char.IsSurrogatePair(Xml, i - 1)) ||
                     k == 0x0009 ||
                     k == 0x000A ||
                     k == 0x000D)
