@@ -53,20 +53,25 @@ public class ImpedanceTests
             + "<ComplianceCurve><ComplianceUnit><ArgumentCompliance1>Ml</ArgumentCompliance1><ArgumentCompliance2>Ml</ArgumentCompliance2></ComplianceUnit>"
             + "<ComplianceCurvePoint><ArgumentOfTvPressureSetCompliance>-200</ArgumentOfTvPressureSetCompliance><AnalyticalPoint><ArgumentCompliance1>45</ArgumentCompliance1><ArgumentCompliance2>0</ArgumentCompliance2></AnalyticalPoint></ComplianceCurvePoint>"
             + "<ComplianceCurvePoint><ArgumentOfTvPressureSetCompliance>0</ArgumentOfTvPressureSetCompliance><AnalyticalPoint><ArgumentCompliance1>75</ArgumentCompliance1><ArgumentCompliance2>0</ArgumentCompliance2></AnalyticalPoint></ComplianceCurvePoint>"
+            + "<ComplianceCurvePoint><ArgumentOfTvPressureSetCompliance>100</ArgumentOfTvPressureSetCompliance><AnalyticalPoint><ArgumentCompliance1>60</ArgumentCompliance1></AnalyticalPoint></ComplianceCurvePoint>"
             + "</ComplianceCurve>"
             + "<Gradient><TvPressure><TvPressureOfMinimumGradient>-20</TvPressureOfMinimumGradient></TvPressure>"
             + "<MinimumGradient><ArgumentCompliance1>30</ArgumentCompliance1><ArgumentCompliance2>0</ArgumentCompliance2></MinimumGradient><ComplianceUnit>Ml</ComplianceUnit></Gradient>"
             + "<MeasurementCondition><MeasurementDate>2024-01-02</MeasurementDate><DeviceSerialNo>D1</DeviceSerialNo><MeasurementStep>5</MeasurementStep></MeasurementCondition>"
+            + "</TympTestsData><TympTestsData><Gradient><TvPressure><TvPressureOfMinimumGradient>-20</TvPressureOfMinimumGradient></TvPressure>"
+            + "<MinimumGradient><ArgumentCompliance1>40</ArgumentCompliance1><ArgumentCompliance2>10</ArgumentCompliance2></MinimumGradient><ComplianceUnit>Ml</ComplianceUnit></Gradient>"
             + "</TympTestsData><TimeOfDataOfReflexMeasurementGroup><CW1CurveOfReflexMeasurementGroup>"
             + "<ComplianceUnit><ArgumentCompliance1>mmho</ArgumentCompliance1><ArgumentCompliance2>mmho</ArgumentCompliance2></ComplianceUnit>"
             + "<CW1Curve><Time>0.1</Time><AnalyticalPoint><ArgumentCompliance1>5</ArgumentCompliance1><ArgumentCompliance2>0</ArgumentCompliance2></AnalyticalPoint></CW1Curve>"
+            + "<CW1Curve><Time>0.2</Time><AnalyticalPoint><ArgumentCompliance1>7</ArgumentCompliance1></AnalyticalPoint></CW1Curve>"
             + "</CW1CurveOfReflexMeasurementGroup></TimeOfDataOfReflexMeasurementGroup></Impedance>";
 
         var doc = Run(15, 500, 501, xml);
-        Assert.Equal(new[] { "0.45", "0.75" }, Texts(doc, "Compliance"));
-        Assert.Equal(new[] { "0.3" }, Texts(doc, "CompOfMinimumGradient"));
+        Assert.Equal(new[] { "0.45", "0.75", "0.6" }, Texts(doc, "Compliance"));
+        Assert.Equal(new[] { "0.3", "0.4" }, Texts(doc, "CompOfMinimumGradient"));
+        Assert.Equal(new[] { "-20" }, Texts(doc, "TvPressureOfMinimumGradient"));
         Assert.Equal(new[] { "D1" }, Texts(doc, "DeviceSerialNo"));
-        Assert.Equal(new[] { "0.05" }, Texts(doc, "ArgumentCompliance"));
+        Assert.Equal(new[] { "0.05", "0.07" }, Texts(doc, "ArgumentCompliance"));
     }
 
     [Fact]
@@ -79,9 +84,11 @@ public class ImpedanceTests
             + points + "</AdmittanceData></Measured></Calculation></AdmittanceC>"
             + "<MaximumAdmittance><Measured /><AbsoluteValue><Value>0.75</Value></AbsoluteValue><AdmittanceUnit><AdmittanceUnitValueName>cm3</AdmittanceUnitValueName></AdmittanceUnit></MaximumAdmittance>"
             + "<CanalVolume><Measured /><AbsoluteValue><Value>1.2</Value></AbsoluteValue><AdmittanceUnit><AdmittanceUnitValueName>Ml</AdmittanceUnitValueName></AdmittanceUnit></CanalVolume>"
+            + "<MeasurementCondition><StartPressure>200</StartPressure></MeasurementCondition>"
             + "</TympTestData><ReflexTestData><Admittance><AdmittanceCurve><ComplianceOffset>0.1</ComplianceOffset><SusceptanceOffset>0</SusceptanceOffset><AdmittanceData><AdmittanceSystem>mmho</AdmittanceSystem><AdmittanceUnit>mmho</AdmittanceUnit>"
             + "<Calculated><PeakNormalized><IntraCanalPressure>0</IntraCanalPressure><Compliance>0.2</Compliance><Susceptance>0</Susceptance></PeakNormalized></Calculated>"
-            + "</AdmittanceData></AdmittanceCurve></Admittance></ReflexTestData></Impedance>";
+            + "</AdmittanceData></AdmittanceCurve></Admittance></ReflexTestData>"
+            + "<ReflexTestData><Admittance><Impedance><ImpedanceData><PeakNormalized><IntraCanalPressure>0</IntraCanalPressure><Compliance>3</Compliance></PeakNormalized></ImpedanceData></Impedance></Admittance></ReflexTestData></Impedance>";
 
         var doc = Run(16, 501, 500, xml);
         var curve = doc.Descendants().Where(e => e.Name.LocalName == "XYNormalized" && e.Parent.Name.LocalName == "Format500TypeOfDPCurve").ToList();
@@ -89,7 +96,8 @@ public class ImpedanceTests
         Assert.Equal(new[] { "-300", "298" }, new[] { curve.First(), curve.Last() }.Select(p => p.Elements().First().Value));
         Assert.Equal("70", curve.Single(p => p.Elements().First().Value == "0").Descendants().First(e => e.Name.LocalName == "Compliance").Value);
         Assert.Equal(new[] { "75", "120" }, Texts(doc, "Frequency"));
-        Assert.Equal(new[] { "20" }, doc.Descendants().Where(e => e.Name.LocalName == "PointList").Descendants().Where(e => e.Name.LocalName == "Compliance" && e.Parent.Name.LocalName == "NormalizedAdmittance").Select(e => e.Value));
+        Assert.Equal(new[] { "200" }, Texts(doc, "MeasurementStartingPressure"));
+        Assert.Equal(new[] { "20", "3" }, doc.Descendants().Where(e => e.Name.LocalName == "PointList").Descendants().Where(e => e.Name.LocalName == "Compliance" && e.Parent.Name.LocalName == "NormalizedAdmittance").Select(e => e.Value));
     }
 
     [Fact]

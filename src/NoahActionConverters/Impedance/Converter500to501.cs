@@ -52,8 +52,9 @@ namespace NoahActionConverters.Impedance
 
                 return XDocumentUtils.GetByteArray(doc501, SaveOptions.DisableFormatting);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                ActionLog.log.ErrorFormat("Impedance_500To501.Convert failed in {0}", exception);
             }
 
             return null;
@@ -71,7 +72,7 @@ namespace NoahActionConverters.Impedance
             }
             catch (Exception exception)
             {
-                ActionLog.log.ErrorFormat("Converter", exception);
+                ActionLog.log.ErrorFormat("Converter {0}: {1}", callerName, exception);
             }
         }
 
@@ -364,7 +365,7 @@ namespace NoahActionConverters.Impedance
                         ValueConverter.GetFormat501ComplianceValue((int)b.xElement.Element(ns + "ArgumentCompliance1"),
                             complianceUnit.Item1),
                     argumentCompliance2 =
-                        ValueConverter.GetFormat501ComplianceValue((int)b.xElement.Element(ns + "ArgumentCompliance2"),
+                        ValueConverter.GetFormat501ComplianceValue((int?)b.xElement.Element(ns + "ArgumentCompliance2") ?? 0,
                             complianceUnit.Item2)
                 });
             // The test uses a tolerance of 1e-9 rather than exact equality because the converted
@@ -493,13 +494,14 @@ namespace NoahActionConverters.Impedance
                     double argument1 = 0;
                     double argument2 = 0;
 
-                    // Both arguments are converted only when both are present. In the two-argument
-                    // layout, a point missing either one is written as 0 and 0.
-                    if (cw1.ArgumentCompliance1 != null && cw1.ArgumentCompliance2 != null)
+                    // Both arguments are converted only when both are present, or argument 1 alone in
+                    // the single-argument layout. In the two-argument layout, a point missing either
+                    // one is written as 0 and 0.
+                    if (cw1.ArgumentCompliance1 != null && (cw1.ArgumentCompliance2 != null || !convert))
                     {
                         argument1 = ValueConverter.GetFormat501ComplianceValue((int)cw1.ArgumentCompliance1,
                             complianceUnit.Item1);
-                        argument2 = ValueConverter.GetFormat501ComplianceValue((int)cw1.ArgumentCompliance2,
+                        argument2 = ValueConverter.GetFormat501ComplianceValue(cw1.ArgumentCompliance2 ?? 0,
                             complianceUnit.Item2);
                     }
 
@@ -511,9 +513,9 @@ namespace NoahActionConverters.Impedance
                     }
                     else
                     {
-                        // In the single-argument layout, a point missing either argument gets a
-                        // TimePoint with only its time.
-                        if (cw1.ArgumentCompliance1 != null && cw1.ArgumentCompliance2 != null)
+                        // In the single-argument layout, a point missing argument 1 gets a TimePoint
+                        // with only its time.
+                        if (cw1.ArgumentCompliance1 != null)
                         {
                             newTimeElement.Add(new XElement(ns501 + "ArgumentCompliance", argument1));
                         }
@@ -776,12 +778,11 @@ namespace NoahActionConverters.Impedance
             var complianceUnit = fragment.Elements(ns + "ComplianceUnit").First().Value;
             complianceUnit = FixInvalidEnum(complianceUnit);
 
-            // Values that parse as integers are converted with the compliance unit. Any other text
-            // is written unchanged.
+            // Values that parse as integers are converted: the pressure unscaled, the compliance
+            // with the compliance unit. Any other text is written unchanged.
             if (int.TryParse(tvPressureOfMinimumGradient.ToString(), out var compliance))
             {
-                tvPressureOfMinimumGradient =
-                    ValueConverter.GetFormat501ComplianceValue(compliance, complianceUnit);
+                tvPressureOfMinimumGradient = compliance;
             }
 
             if (int.TryParse(compOfMinimumGradient.ToString(), out compliance))

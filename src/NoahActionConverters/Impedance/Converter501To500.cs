@@ -36,8 +36,9 @@ namespace NoahActionConverters.Impedance
                 var impedanceData = XDocumentUtils.GetByteArray(doc500, SaveOptions.DisableFormatting);
                 return impedanceData;
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                ActionLog.log.ErrorFormat("Impedance_501To500.Convert failed in {0}", exception);
             }
             return null;
         }
@@ -554,8 +555,8 @@ namespace NoahActionConverters.Impedance
                             .Select(plot => new
                             {
                                 Pressure = (string)plot.plot.plot.plot.plot.calculation.Element(ns + "IntraCanalPressure"),
-                                Compliance = ValueConverter.GetFormat500ComplianceValue(plot.DeltaY, yUnitAndSystem.Item1),
-                                Susceptance = ValueConverter.GetFormat500ComplianceValue(0d, yUnitAndSystem.Item2)
+                                Compliance = ValueConverter.GetFormat500ComplianceValue(plot.DeltaY, yUnitAndSystem?.Item1),
+                                Susceptance = ValueConverter.GetFormat500ComplianceValue(0d, yUnitAndSystem?.Item2)
                             });
                     }
                     else
@@ -564,7 +565,7 @@ namespace NoahActionConverters.Impedance
                             .Select(x => new
                             {
                                 Pressure = (string)x.Element(ns + "IntraCanalPressure"),
-                                Compliance = ValueConverter.GetFormat500ComplianceValue(x.Element(ns + "Compliance"), yUnitAndSystem.Item1),
+                                Compliance = ValueConverter.GetFormat500ComplianceValue(x.Element(ns + "Compliance"), yUnitAndSystem?.Item1),
                                 Susceptance = 0
                             });
                     }
@@ -680,7 +681,7 @@ namespace NoahActionConverters.Impedance
 
             if (reflexBoostElement != null && stapediusReflexData != "ModifiedValue1" && stapediusReflexData != "MethodNotApplicable")
             {
-                if (currentVersionReflexBoost != "True" || currentVersionReflexBoost != "False")
+                if (currentVersionReflexBoost != "True" && currentVersionReflexBoost != "False")
                 {
                     return new XElement("ReflexBoost", currentVersionReflexBoost);
                 }
@@ -879,9 +880,9 @@ namespace NoahActionConverters.Impedance
             }
             var result = new XElement("SummaryOfMeasurementConditionAndRelatedValue");
             var startPressure = GetFirstOrDefaultValue(fragment.Elements(ns + "StartPressure")) ?? "None";
-            var actualPressure = fragment.DescendantsAndSelf().Elements(ns + "ActualPressure").First().Value;
+            var actualPressure = GetFirstOrDefaultValue(fragment.DescendantsAndSelf().Elements(ns + "ActualPressure"));
             int processStatus;
-            int.TryParse(fragment.DescendantsAndSelf().Elements(ns + "ProcessStatus").First().Value, out processStatus);
+            int.TryParse(GetFirstOrDefaultValue(fragment.DescendantsAndSelf().Elements(ns + "ProcessStatus")), out processStatus);
             result.Add(new object[]
             {
                 new XElement("MeasurementStartingPressure", startPressure),
