@@ -10,7 +10,7 @@ public class RemHitTests
 
     // offsets of the REM layout, the same in 100 and 200: 3 targets of 165 bytes, REUR, REOR,
     // 5 REIR, 5 REAR (1040 each), 5 IO (270), 3 distortion (1958), 3 occlusion (2054), RECD
-    private const int Target = 0, Reur = 495, Rear = 7775, Distortion = 14325, Occlusion = 20199;
+    private const int Target = 0, Reur = 495, Rear = 7775, Io = 12975, Distortion = 14325, Occlusion = 20199;
 
     // offsets of the HIT layout: SPL90 (1040 each), battery (702) at 6240, attack/release (1064) at 20032
     private const int Spl90 = 0, Battery = 6240, AttackRelease = 20032;
@@ -18,7 +18,9 @@ public class RemHitTests
     private static readonly (int offset, short value)[] RemValues =
     {
         (Target, 5), (Target + 4, 3), (Target + 14, 2), (Target + 16, 650), (Target + 18, 1000), (Target + 20, 205), (Target + 22, Unset),
-        (Reur + 4, 1), (Reur + 16, 1400), (Reur + 24, 3), (Reur + 26, 500), (Reur + 28, 650), (Reur + 30, 712), (Reur + 32, Unset),
+        (Reur + 4, 1), (Reur + 16, 1400), (Reur + 24, 3), (Reur + 26, 500), (Reur + 28, 650), (Reur + 30, 712),
+        (Reur + 32, 1000), (Reur + 34, 700), (Reur + 36, Unset), (Reur + 38, Unset),
+        (Io + 26, 650), (Io + 28, Unset), (Io + 30, Unset),
         (Rear + 24, 6), (Rear + 26, 1000), (Rear + 28, 600), (Rear + 30, 805), (Rear + 32, Unset),
         (Distortion + 24, 8), (Distortion + 26, 1000), (Distortion + 28, 700), (Distortion + 30, 650), (Distortion + 32, 300), (Distortion + 34, 200), (Distortion + 36, 125),
         (Occlusion + 24, 9), (Occlusion + 26, 1000), (Occlusion + 28, 650), (Occlusion + 30, 700), (Occlusion + 32, Unset),
@@ -77,13 +79,35 @@ public class RemHitTests
     }
 
     [Fact]
+    public void InsertionBlocksAndCouplerDifferenceGoTo502()
+    {
+        var xml = "<FitFormat xmlns=\"urn:example:rem:5.0\"><FitCollection><RealEarInsertionResponse>"
+            + "<MeasurementConditions><SignalType>Noise</SignalType><MeasurementIdentification>CAT_OPEN_EAR</MeasurementIdentification></MeasurementConditions>"
+            + "<MeasurementConditions><SignalType>Noise</SignalType><MeasurementIdentification>CAT_OPEN_EAR</MeasurementIdentification><SpeakerDistance>1</SpeakerDistance></MeasurementConditions>"
+            + "<AdditionalMeasuredPoint><AdditionalMeasuredPointType>REIR</AdditionalMeasuredPointType><UnaidedValue>60</UnaidedValue><AidedValue>70</AidedValue></AdditionalMeasuredPoint>"
+            + "</RealEarInsertionResponse><RealEarCouplerDifferenceCurve>"
+            + "<MeasurementConditions><MeasurementIdentification>CAT_OPEN_EAR</MeasurementIdentification></MeasurementConditions>"
+            + "<RealEarCouplerDifferenceMeasurement><AdditionalMeasuredPointType>REUR</AdditionalMeasuredPointType><AidedValue>5</AidedValue></RealEarCouplerDifferenceMeasurement>"
+            + "</RealEarCouplerDifferenceCurve></FitCollection></FitFormat>";
+
+        var doc = Run(3, 500, 502, xml);
+        var ns = doc.Root.GetDefaultNamespace();
+        var blocks = doc.Root.Element(ns + "FitCollection").Element(ns + "Approve").Elements(ns + "Approve").ToList();
+        Assert.Equal(2, blocks.Count);
+        Assert.All(blocks, b => Assert.Equal(new[] { "MeasurementConditions", "AuxiliaryPointUnaided" }, b.Elements().Select(e => e.Name.LocalName)));
+        Assert.Single(doc.Descendants(ns + "RealEarCouplerDifferenceMeasurement"));
+    }
+
+    [Fact]
     public void UnaidedAndAidedResultsGoTo500AsRows()
     {
         var xml = "<Rem xmlns=\"urn:example:rem:5.0.2\">"
             + "<RealEarUnaidedResult><RealEarMeasurementResult><UnaidedPoint><RequestedTest><Frequency>500</Frequency></RequestedTest>"
             + "<Results><UnaidedInDbSpl>72.5</UnaidedInDbSpl><UnaidedInDbHL>60</UnaidedInDbHL></Results></UnaidedPoint></RealEarMeasurementResult></RealEarUnaidedResult>"
             + "<RealEarAidedResult><RealEarMeasurementResult><AidedMeasurementResult><AidedPoint><RequestedTest><Frequency>4000</Frequency></RequestedTest>"
-            + "<Results><AidedInDbSpl>85</AidedInDbSpl></Results></AidedPoint></AidedMeasurementResult></RealEarMeasurementResult></RealEarAidedResult></Rem>";
+            + "<Results><AidedInDbSpl>85</AidedInDbSpl></Results></AidedPoint></AidedMeasurementResult></RealEarMeasurementResult></RealEarAidedResult>"
+            + "<RealEarTargetResult><RealEarMeasurementResult><targetList><Results><Channel>1</Channel></Results>"
+            + "<gainTable><GainPoint><whiteNoiseFrep>500</whiteNoiseFrep><stimulus>65</stimulus><response>85</response></GainPoint></gainTable></targetList></RealEarMeasurementResult></RealEarTargetResult></Rem>";
 
         Assert.True(Registered(3, 502, 500) && Registered(4, 502, 500));
         var doc = Run(4, 502, 500, xml);

@@ -187,12 +187,12 @@ namespace NoahActionConverters.RemHit
 
             foreach (var enclosure in responseCollection500)
             {
-                // aided element
-                var aidedElement = new XElement(ns502 + "Approve");
-
                 // Response
                 foreach (var insertionElement in enclosure.Elements(ns500 + "MeasurementConditions"))
                 {
+                    // aided element, one for each condition block
+                    var aidedElement = new XElement(ns502 + "Approve");
+
                     var insertionMeasurementCondition = ConvertMeasurementCondition(insertionElement, ns502);
 
                     // A condition that cannot be converted only skips this condition block. Other
@@ -487,7 +487,7 @@ namespace NoahActionConverters.RemHit
             {
                 // The flag is set only when at least one point passed the filter and every
                 // collected value equals "OSPL90". An empty list leaves it false.
-                if (identifierList.First().Equals("OSPL90") && identifierList.Distinct().Count() == 1)
+                if (identifierList.First() == "OSPL90" && identifierList.Distinct().Count() == 1)
                 {
                     isIdentifierListEqual = true;
                 }
@@ -495,7 +495,7 @@ namespace NoahActionConverters.RemHit
 
             if (measurementIdentificationList.Count > 0)
             {
-                if (measurementIdentificationList.First().Equals("OSPL90") && measurementIdentificationList.Distinct().Count() == 1)
+                if (measurementIdentificationList.First() == "OSPL90" && measurementIdentificationList.Distinct().Count() == 1)
                 {
                     measurementIdentificationEqual = true;
                 }

@@ -107,6 +107,9 @@ namespace NoahActionConverters.RemHit
                 // gain=response-level
 
                 XElement targetConditionConverted = ConvertTargetConditions(targetProperty, ns500);
+                // With no target properties there is no condition to place the rows in.
+                if (targetConditionConverted == null)
+                    continue;
 
                 XElement convertedOutputForTargetTable = new XElement(ns500 + "Output");
                 foreach (XElement gainPoint in gainPoints)

@@ -161,7 +161,7 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit100
 
         /// <summary>
         /// Input and Output are read with a scale of 10 to undo the division done when writing, so
-        /// 72.5 becomes 725. Missing values default to 0 here, not -32767.
+        /// 72.5 becomes 725. Missing values, which the writer leaves out when unset, read as -32767.
         /// </summary>
         internal void Decode(XmlNode n, XmlNamespaceManager nsmgr)
         {
@@ -171,8 +171,8 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit100
             }
 
             this.Freq = NoahXmlReader.getShortElement(n, "Freq", nsmgr, (short)0, (short)1);
-            this.Input = NoahXmlReader.getShortElement(n, "Input", nsmgr, (short)0, (short)10);
-            this.Output = NoahXmlReader.getShortElement(n, "Output", nsmgr, (short)0, (short)10);
+            this.Input = NoahXmlReader.getShortElement(n, "Input", nsmgr, (short)-32767, (short)10);
+            this.Output = NoahXmlReader.getShortElement(n, "Output", nsmgr, (short)-32767, (short)10);
         }
 
         internal void Encode(BlobWriter bw)

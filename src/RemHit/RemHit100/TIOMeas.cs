@@ -49,9 +49,10 @@ namespace Privevex.Noah.ActionConverters.RemHit.RemHit100 {
     internal void Decode(XmlNode n, XmlNamespaceManager nsmgr) {
       if (n == null)
         return;
-      // A missing element decodes as 0, so a point without Input still counts as present.
+      // A missing Input decodes as 0, so a point without Input still counts as present; a
+      // missing Output, which the writer leaves out when unset, decodes as -32767.
       Input = NoahXmlReader.getShortElement(n, "Input", nsmgr, 0, 10);
-      Output = NoahXmlReader.getShortElement(n, "Output", nsmgr, 0, 10);
+      Output = NoahXmlReader.getShortElement(n, "Output", nsmgr, -32767, 10);
     }
 	}
 
